@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace GarvoLin
+{
+    public partial class App : Application
+    {
+    }
+}

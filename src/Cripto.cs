@@ -1,0 +1,416 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using APB.CryptoLib.Cades.Upgraders;
+using APB.CryptoLib.Xades.Crypto;
+using System.Security.Cryptography.X509Certificates;
+using System.Text.RegularExpressions;
+using System.Xml;
+
+namespace GarvoLin
+{
+    public static class Cripto
+    {
+        /// <summary>
+        /// Надстройка над библиотечной функцией получения всех доступных сертификатов
+        /// </summary>
+        /// <returns>Список всех доступных сертификатов в личном хранилише пользователя</returns>
+        public static List<MyCert> GelAllCertificates()
+        {
+
+            Logger.InitLogger();
+            Logger.Log.Info("Запуск логгера");
+            List<MyCert> mycert = new List<MyCert>();
+            try
+            {
+                X509Store store = new X509Store(StoreLocation.CurrentUser);
+                store.Open(OpenFlags.ReadOnly);
+                try
+                {
+
+                    X509Certificate2Collection param = store.Certificates.Find(
+                    X509FindType.FindByTimeValid, System.DateTime.Now, false);
+                    X509Certificate2Enumerator en = param.GetEnumerator();
+                    while (en.MoveNext())
+                    {
+                        X509Certificate2 currentCert = en.Current;
+                        if (currentCert.HasPrivateKey)
+                        {
+                            MyCert cert = new MyCert();
+                            cert.Name = CertToFullString(currentCert);
+                            cert.Thumbprint = currentCert.Thumbprint;
+                            cert.Cert = currentCert;
+                            cert.SetRootThumbprint(Get_Thumbprint(currentCert));
+                            if (currentCert.Verify())
+                                cert.IsValid = true;
+                            else
+                                cert.IsValid = false;
+                            cert.ShortName = CertToShotString(currentCert);
+
+
+                            mycert.Add(cert);
+                        }
+
+                    }
+
+                }
+                catch (Exception s5)
+                {
+                    Logger.Log.Info("Ошибка при перечислении сертификатов: " + s5.Message);
+                }
+                finally
+                {
+
+                    store.Close();
+                }
+
+            }
+            catch (Exception s2)
+            {
+                Logger.Log.Info("Возникла ошибка при попытке обращения к хранилишу сертифекатов: " + s2.Message);
+                System.Windows.MessageBox.Show("Возникла ошибка при попытке обращения к хранилишу сертифекатов: " + s2.Message);
+            }
+            return mycert;
+        }
+        /// <summary>
+        /// Позволяет получить конкретный сертификат с выбранным отпечатком
+        /// </summary>
+        /// <param name="seleCert">Сертификат</param>
+        /// <returns> сертифекат</returns>
+        private static X509Certificate2 GetCertificate(MyCert seleCert)
+        {
+            try
+            {
+                X509Store store2 = new X509Store(StoreLocation.CurrentUser);
+                store2.Open(OpenFlags.ReadOnly);
+                try
+                {
+                    if (seleCert != null)
+                    {
+
+                        X509Certificate2Collection param2 = store2.Certificates.Find(
+                            X509FindType.FindByThumbprint, seleCert.Thumbprint, false);
+                        if (param2.Count > 0)
+                            return param2[0];
+                    }
+                    System.Windows.MessageBox.Show("Выбранный сертифекат не найден");
+                    return null;
+
+                }
+                catch (Exception exception1)
+                {
+                    System.Windows.MessageBox.Show("Возникла ошибка при попытке обращения к хранилишу сертифекатов: " + exception1.Message);
+                    return null;
+                }
+                finally
+                {
+
+                    store2.Close();
+                }
+            }
+            catch (Exception exception2)
+            {
+                System.Windows.MessageBox.Show("Возникла ошибка при попытке обращения к хранилишу сертифекатов: " + exception2.Message);
+                return null;
+            }
+
+        }
+
+        /// <summary>
+        /// Вызывает функцию подписания XML документа и возвращает результат в виде xml - документа
+        /// </summary>
+        /// <param name="xmlDocument">Файл xml - документа</param>
+        /// <param name="seleCert">Сертификат которым будет произваться подписание</param>
+        /// <param name="isFirst">Является ли подпись первои</param>
+        /// <returns>Подписанный документ</returns>
+        public static Stream FileSignCadesBes(Stream xmlDocument, MyCert seleCert, bool isFirst = true, bool isParallelSignature = false)
+        {
+            X509Certificate2 seleCert2 = GetCertificate(seleCert);
+            Stream Result = new System.IO.MemoryStream();
+            SignatureFormat format = SignatureFormat.CAdES_BES;
+            string adress = null;
+            if (Properties.Settings.Default.IsUseTSP)
+            {
+                format = SignatureFormat.CAdES_X_Long;
+                adress = Properties.Settings.Default.AdressTSP;
+            }
+            try
+            {
+                if (!isParallelSignature)
+                {
+                    if (isFirst)
+                    {
+                        Result = APB.CryptoLib.PELDERIX.PelderixSign.SignXml(xmlDocument, seleCert2,
+                            DigestMethod.SHA256, format, isParallelSignature, adress);
+                    }
+                    else
+                    {
+                        Result = APB.CryptoLib.PELDERIX.PelderixSign.CoSignXml(xmlDocument, seleCert2,
+                            DigestMethod.SHA256, format, adress);
+                    }
+                }
+                else
+                {
+                    Result = APB.CryptoLib.PELDERIX.PelderixSign.SignXml(xmlDocument, seleCert2,
+                            DigestMethod.SHA256, format, isParallelSignature, adress);
+                }
+
+            }
+            catch (Exception s2)
+            {
+                System.Windows.MessageBox.Show("Возникла ошибка при попытке осуществить поддписание документа: " + s2.Message);
+                xmlDocument.Seek(0, System.IO.SeekOrigin.Begin);
+                return xmlDocument;
+            }
+
+
+            return Result;
+
+        }
+
+        public static XmlDocument FileSignCadesBesX(XmlDocument xmlDocument, MyCert seleCert)
+        {
+            X509Certificate2 seleCert2 = GetCertificate(seleCert);
+            APB.CryptoLib.Xades.Signature.Parameters.SignaturePackaging signFormat = APB.CryptoLib.Xades.Signature.Parameters.SignaturePackaging.ENVELOPED;
+            APB.CryptoLib.Xades.Upgraders.SignatureFormat signType = APB.CryptoLib.Xades.Upgraders.SignatureFormat.CAdES_BES;
+            APB.CryptoLib.Xades.Crypto.SignatureMethod signMethod = SignatureMethod.RSAwithSHA256;
+            string tspAdress = "";
+
+            if (Properties.Settings.Default.IsUseTSP)
+            {
+                signType = APB.CryptoLib.Xades.Upgraders.SignatureFormat.CAdES_X_Long;
+                tspAdress = Properties.Settings.Default.AdressTSP;
+            }
+
+            try
+            {
+                XmlDocument result = APB.CryptoLib.Xades.XadesSign.SignXml(xmlDocument, seleCert2, signFormat,
+                    signMethod, signType, tspAdress, "electronic-document", null, null);
+                return result;
+
+            }
+            catch (Exception s2)
+            {
+                System.Windows.MessageBox.Show("Возникла ошибка при попытке осуществить поддписание документа: " + s2.Message);
+                return xmlDocument;
+            }
+
+
+        }
+
+        #region === Файловая проверка электронного документа ===
+        /// <summary>
+        /// Надстройка над библиотечной функцией проверки подленности электронного документа
+        /// </summary>
+        /// <param name="xmlDocument"> xml - документ</param>
+        /// <returns>список подписей к документу</returns>
+        public static List<MyCertificate> FileVerifySignature(Stream xmlDocument)
+        {
+            List<MyCertificate> mycerts = new List<MyCertificate>();
+            try
+            {
+                APB.CryptoLib.SignatureValidationResult[] readResult = APB.CryptoLib.PELDERIX.PelderixSign.VerifyXml(xmlDocument);
+                xmlDocument.Seek(0, System.IO.SeekOrigin.Begin);
+                foreach (var item in readResult)
+                {
+                    MyCertificate cert = new MyCertificate();
+                    cert.Certificate1 = item.Certificate;
+                    cert.date = (DateTime)item.SigningTime;
+                    cert.rootThumbprint = Get_Thumbprint(item.Certificate);
+                    if (item.IsValid && item.CertificateValid)
+                    {
+                        cert.flag = true;
+
+                    }
+                    if (!item.IsValid)
+                    {
+                        cert.flag = false;
+                        cert.error = "Не удалось проверить подпись из-за ошибки: " + item.Message;
+                    }
+                    if (item.IsValid && !item.CertificateValid)
+                    {
+                        cert.flag = false;
+                        cert.error = "Не удалось проверить подпись из-за ошибки: " + item.ChainStatus[0].StatusInformation;
+                    }
+
+                    if (!CommonFunctions.CheckRootCertificate(cert.rootThumbprint))
+                    {
+                        cert.iz_zona = false;
+                        cert.waring = "            Cертификат не входит в единую зону доверия ПМР";
+                    }
+                    else
+                        cert.iz_zona = true;
+
+                    if (item.TimeStampInfo != null)
+                    {
+                        cert.ShtamTime = new MyCertificate.MyShtamp();
+                        cert.ShtamTime.date = item.TimeStampInfo.GenTime.ToLocalTime();
+                        cert.ShtamTime.Certificate1 = item.TimeStampCertificate;
+                        cert.ShtamTime.Nonce = item.TimeStampInfo.Nonce.ToString();
+                        cert.ShtamTime.SerialNumber = item.TimeStampInfo.SerialNumber.ToString();
+                    }
+                    mycerts.Add(cert);
+                }
+
+            }
+            catch (Exception s3)
+            {
+            }
+            return mycerts;
+        }
+
+        public static List<MyCertificate> FileVerifySignatureX(XmlDocument xmlDocument)
+        {
+            List<MyCertificate> mycerts = new List<MyCertificate>();
+            try
+            {
+                APB.CryptoLib.SignatureValidationResult[] readResult = APB.CryptoLib.Xades.XadesSign.VerifyXml(xmlDocument);
+                foreach (var item in readResult)
+                {
+                    MyCertificate cert = new MyCertificate();
+                    cert.Certificate1 = item.Certificate;
+                    cert.date = (DateTime)item.SigningTime;
+                    cert.rootThumbprint = Get_Thumbprint(item.Certificate);
+                    if (item.IsValid && item.CertificateValid)
+                    {
+                        cert.flag = true;
+
+                    }
+                    if (!item.IsValid)
+                    {
+                        cert.flag = false;
+                        cert.error = "Не удалось проверить подпись из-за ошибки: " + item.Message;
+                    }
+                    if (item.IsValid && !item.CertificateValid)
+                    {
+                        cert.flag = false;
+                        cert.error = "Не удалось проверить подпись из-за ошибки: " + item.ChainStatus[0].StatusInformation;
+                    }
+
+                    if (!CommonFunctions.CheckRootCertificate(cert.rootThumbprint))
+                    {
+                        cert.iz_zona = false;
+                        cert.waring = "            Cертификат не входит в единую зону доверия ПМР";
+                    }
+                    else
+                        cert.iz_zona = true;
+
+                    if (item.TimeStampInfo != null)
+                    {
+                        cert.ShtamTime = new MyCertificate.MyShtamp();
+                        cert.ShtamTime.date = item.TimeStampInfo.GenTime.ToLocalTime();
+                        cert.ShtamTime.Certificate1 = item.TimeStampCertificate;
+                        cert.ShtamTime.Nonce = item.TimeStampInfo.Nonce.ToString();
+                        cert.ShtamTime.SerialNumber = item.TimeStampInfo.SerialNumber.ToString();
+                    }
+
+                    mycerts.Add(cert);
+                }
+
+            }
+            catch (Exception s3)
+            {
+            }
+            return mycerts;
+        }
+        #endregion
+
+        #region === Вспомогательные ===
+
+        /// <summary>
+        /// Преобразует данные о сертификате из сложной структуры в короткую отображаемую строку вида
+        /// {Имя владельца};{Имя организации} (Сертификат действет до {Дата истечения})
+        /// </summary>
+        /// <param name="myCert">X.509 сертификат издателя</param>
+        /// <returns>Строку с данными по сертификату</returns>
+        private static string CertToFullString(X509Certificate2 myCert)
+        {
+            try
+            {
+                string cert = "";
+                string certStr = myCert.SubjectName.Name;
+                string certName1 = Get_Value(certStr, "O");
+                string CN = Get_Value(certStr, "CN");
+                string toTime = myCert.NotAfter.ToString("dd.MM.yyyy HH:mm:ss");
+                if (certName1 != null)
+                    cert = CN + "; " + certName1;
+                else
+                    cert = CN;
+                cert = cert + " (Действует до: " + toTime + ")";
+                return cert;
+            }
+            catch
+            {
+                return "Ошибка получения данных о сертифекате";
+            }
+        }
+
+
+        /// <summary>
+        /// Преобразует данные о сертификате из сложной структуры в короткую отображаемую строку вида
+        /// {Имя владельца}
+        /// </summary>
+        /// <param name="myCert">X.509 сертификат издателя</param>
+        /// <returns>Строку с данными по сертификату</returns>
+        private static string CertToShotString(X509Certificate2 myCert)
+        {
+            try
+            {
+                string certStr = myCert.SubjectName.Name;
+                return Get_Value(certStr, "CN");
+            }
+            catch
+            {
+                return "Ошибка получения данных о сертифекате";
+            }
+        }
+
+        /// <summary>
+        /// Получает значение поля из имени субъекта сертификата
+        /// </summary>
+        /// <param name="allText">Имя субъекта сертификата</param>
+        /// <param name="paramName">ключевое слово с именем</param>
+        /// <returns>Строку с данными по сертификату</returns>
+        private static string Get_Value(string allText, string paramName)
+        {
+            try
+            {
+                Regex rx = new Regex("( " + paramName + "|^" + paramName + ")=\".*\"");
+                MatchCollection matches = rx.Matches(allText);
+                if (matches.Count > 0)
+                    return matches[0].Value.Replace("\"", "").Split('=')[1];
+                rx = new Regex("( " + paramName + "|^" + paramName + ")=[^,]+");
+                matches = rx.Matches(allText);
+                if (matches.Count > 0)
+                    return matches[0].Value.Split('=')[1];
+            }
+            catch
+            {
+                return "unknown";
+            }
+            return null;
+        }
+
+
+
+        /// <summary>
+        /// Получает отпечаток корневого сертификата
+        /// </summary>
+        /// <param name="certificate">Сертификат</param>
+        /// <returns>Отпечаток корневого сертификата цепочки</returns>
+        private static string Get_Thumbprint(X509Certificate2 certificate)
+        {
+            try
+            {
+                X509Chain x509ch = new X509Chain();
+                x509ch.Build(certificate);
+                return x509ch.ChainElements[x509ch.ChainElements.Count - 1].Certificate.Thumbprint;
+            }
+            catch
+            {
+                return "";
+            }
+        }
+        #endregion
+    }
+}
