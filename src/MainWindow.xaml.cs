@@ -15,6 +15,7 @@ using Microsoft.Win32;
 using GarvoLin.Properties;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
+using System.Windows.Navigation;
 using System.Reflection;
 using System.Threading.Tasks;
 using System.Threading;
@@ -1015,25 +1016,34 @@ namespace GarvoLin
         {
             try
             {
-                //берем временную папку
-                string path = Path.GetTempPath();
-
-                string PuthToTempFile = Path.GetRandomFileName();
-
-                DirectoryInfo directory = new DirectoryInfo(path);
-                DirectoryInfo subDirectory = directory.CreateSubdirectory(PuthToTempFile);
-                string puthToFile = Path.Combine(Path.GetTempPath() + "\\" + PuthToTempFile, _thisXml.Applications[nomer].Download);
-                string baseDir = subDirectory.FullName.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
-                puthToFile = Path.GetFullPath(puthToFile);
-                if (!puthToFile.StartsWith(baseDir, StringComparison.OrdinalIgnoreCase))
-                    throw new IOException("Недопустимое имя файла приложения");
-                Base64.DecryptBase64(_thisXml.Applications[nomer].Href, puthToFile, 2097152);
-                System.Diagnostics.Process.Start(puthToFile);
+                System.Diagnostics.Process.Start(SaveApp(_thisXml.Applications[nomer]));
             }
             catch
             {
                 MessageBox.Show("Не удалось открыть приложение");
             }
+        }
+
+        /// <summary>
+        /// Декодирует приложение из Base64 во временный файл с его именем для скачивания
+        /// </summary>
+        /// <returns>путь к файлу приложения</returns>
+        internal static string SaveApp(Appl app)
+        {
+            //берем временную папку
+            string path = Path.GetTempPath();
+
+            string PuthToTempFile = Path.GetRandomFileName();
+
+            DirectoryInfo directory = new DirectoryInfo(path);
+            DirectoryInfo subDirectory = directory.CreateSubdirectory(PuthToTempFile);
+            string puthToFile = Path.Combine(Path.GetTempPath() + "\\" + PuthToTempFile, app.Download);
+            string baseDir = subDirectory.FullName.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            puthToFile = Path.GetFullPath(puthToFile);
+            if (!puthToFile.StartsWith(baseDir, StringComparison.OrdinalIgnoreCase))
+                throw new IOException("Недопустимое имя файла приложения");
+            Base64.DecryptBase64(app.Href, puthToFile, 2097152);
+            return puthToFile;
         }
         #endregion
         #region Сохранение данных
