@@ -9,6 +9,10 @@ namespace GarvoLin
         readonly FileStream _fXml;
         readonly int _bufferLen;
         readonly Decoder _decoder = Encoding.UTF8.GetDecoder();
+        /// <summary>
+        /// Последнее чтение дошло до конца файла
+        /// </summary>
+        public bool End;
         public ReaderXml(string sfXml, int bufferLen)
         {
             try
@@ -39,6 +43,7 @@ namespace GarvoLin
             {
                 byte[] buf = new byte[_bufferLen];
                 int len = _fXml.Read(buf, 0, _bufferLen);
+                End = len == 0;
                 char[] chars = new char[_decoder.GetCharCount(buf, 0, len)];
                 _decoder.GetChars(buf, 0, len, chars, 0);
                 return str + new string(chars);

@@ -46,7 +46,7 @@ namespace GarvoLin
             {
                 if (String.IsNullOrEmpty(temp))
                     temp = rxml.Read();
-                while (!temp.Contains("<container") && temp.Length >= 20)
+                while (!temp.Contains("<container") && temp.Length >= 20 && !rxml.End)
                 {
                     int maxLen = temp.Length >= 20 ? 20 : temp.Length;
                     WriteAllFile(wxml, temp.Substring(0, temp.Length - maxLen));
@@ -70,7 +70,7 @@ namespace GarvoLin
             {
                 if (temp.Length <= 20)
                     temp = rxml.Read(temp);
-                while ((!temp.Contains("</container>") || temp.Contains("<applications>")) && temp.Length >= 20)
+                while ((!temp.Contains("</container>") && !rxml.End || temp.Contains("<applications>")) && temp.Length >= 20)
                 {
                     if (temp.Contains("<applications>"))
                     {
@@ -104,7 +104,7 @@ namespace GarvoLin
                 temp = temp.Substring(index);
                 if (temp.Length <= 20)
                     temp = rxml.Read(temp);
-                while ((!temp.Contains("</applications>") || temp.Contains("<application>")) && temp.Length >= 20)
+                while ((!temp.Contains("</applications>") && !rxml.End || temp.Contains("<application>")) && temp.Length >= 20)
                 {
                     if (temp.Contains("<application>"))
                     {
@@ -140,7 +140,7 @@ namespace GarvoLin
                 wxml.OpenApp(mydoc.Applications[mydoc.Applications.Count - 1].Href);
                 if (temp.Length <= 20)
                     temp = rxml.Read(temp);
-                while (!temp.Contains("</application>") && temp.Length >= 20)
+                while (!temp.Contains("</application>") && temp.Length >= 20 && !rxml.End)
                 {
                     bool flag = true;
                     if (temp.Contains("download=\"") && temp.Contains("href=\""))
@@ -204,7 +204,7 @@ namespace GarvoLin
                 temp = temp.Substring(index);
                 if (temp.Length <= 20)
                     temp = rxml.Read(temp);
-                while (!temp.Contains("</name>") && temp.Length >= 20)
+                while (!temp.Contains("</name>") && temp.Length >= 20 && !rxml.End)
                 {
                     int maxLen = temp.Length >= 20 ? 20 : temp.Length;
                     WriteConteiner(wxml, temp.Substring(0, temp.Length - maxLen));
@@ -236,7 +236,7 @@ namespace GarvoLin
                 temp = ParsHrefbefoData(rxml, wxml, temp);
                 if (temp.Length <= 20)
                     temp = rxml.Read(temp);
-                while (!temp.Contains("\"") && temp.Length >= 20)
+                while (!temp.Contains("\"") && temp.Length >= 20 && !rxml.End)
                 {
                     int maxLen = temp.Length >= 20 ? 20 : temp.Length;
                     WriteApps(wxml, temp.Substring(0, temp.Length - maxLen));
@@ -261,7 +261,7 @@ namespace GarvoLin
             {
                 if (temp.Length <= 20)
                     temp = rxml.Read(temp);
-                while (!temp.Contains("base64,") && !temp.Contains("\"") && temp.Length >= 20)
+                while (!temp.Contains("base64,") && !temp.Contains("\"") && temp.Length >= 20 && !rxml.End)
                 {
                     int maxLen = temp.Length >= 20 ? 20 : temp.Length;
                     WriteConteiner2(wxml, temp.Substring(0, temp.Length - maxLen));
@@ -295,7 +295,7 @@ namespace GarvoLin
                 temp = temp.Substring(index + "download=\"".Length);
                 if (temp.Length <= 20)
                     temp = rxml.Read(temp);
-                while (!temp.Contains("\"") && temp.Length >= 20)
+                while (!temp.Contains("\"") && temp.Length >= 20 && !rxml.End)
                 {
                     int maxLen = temp.Length >= 20 ? 20 : temp.Length;
                     WriteConteiner2(wxml, temp.Substring(0, temp.Length - maxLen));
@@ -346,7 +346,7 @@ namespace GarvoLin
             {
                 if (temp.Length <= 20)
                     temp = rxml.Read(temp);
-                while (!temp.Contains("<signaturesxml>") && temp.Length >= 20)
+                while (!temp.Contains("<signaturesxml>") && temp.Length >= 20 && !rxml.End)
                 {
                     int maxLen = temp.Length >= 20 ? 20 : temp.Length;
                     WriteAllFile(wxml, temp.Substring(0, temp.Length - maxLen));
@@ -370,7 +370,7 @@ namespace GarvoLin
             {
                 if (temp.Length <= 20)
                     temp = rxml.Read(temp);
-                while (!temp.Contains("</signaturesxml>") && temp.Length >= 20)
+                while (!temp.Contains("</signaturesxml>") && temp.Length >= 20 && !rxml.End)
                 {
                     int maxLen = temp.Length >= 20 ? 20 : temp.Length;
                     WriteSignature(temp.Substring(0, temp.Length - maxLen));
