@@ -371,7 +371,7 @@ namespace GarvoLin
         /// <param name="allText">Имя субъекта сертификата</param>
         /// <param name="paramName">ключевое слово с именем</param>
         /// <returns>Строку с данными по сертификату</returns>
-        private static string Get_Value(string allText, string paramName)
+        internal static string Get_Value(string allText, string paramName)
         {
             try
             {

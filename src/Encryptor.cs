@@ -143,7 +143,7 @@ namespace GarvoLin
             }
             catch (Exception e)
             {
-                MessageBox.Show("Ошибка при дешифровании документа"+e.ToString());
+                MessageBox.Show("Ошибка при шифровании документа"+e.ToString());
                 return;
             }
 
@@ -237,40 +237,17 @@ namespace GarvoLin
             // parsing the rest.
             string borderTag = "<thumbprint>" + certificate.Thumbprint + "</thumbprint>";
             string userSertInfo = "";
-            int indexOf = 0;//индекс начала подстроки
-            int indexFinal = 0;//индекс конца подстроки
-            int index = 0;//индекс вхождения подстроки в строку
             string org = ""; //воинское подразделение
             string ou = ""; //должность
-            string allFirstAndLastName = "";
-
-            allFirstAndLastName = certificate.GetName();
-            index = allFirstAndLastName.IndexOf("CN=");
-            string sertUserFirstAndLastName = allFirstAndLastName.Substring(index + 3);
-
-
-
-            index = allFirstAndLastName.IndexOf("CN=");
-
-            if (allFirstAndLastName.Contains("O="))
-            {
-                indexOf = allFirstAndLastName.IndexOf("O=");
-
-                if (allFirstAndLastName.Contains("OU="))
-                {
-                    indexFinal = allFirstAndLastName.IndexOf("OU=");
-                    // The subtraction of 4 drops the ", " separator and the two characters before
-                    // "OU=", assuming O precedes OU and CN in the name string; a different order
-                    // gives a negative length and throws.
-                    org = "; " + allFirstAndLastName.Substring(indexOf + 2, indexFinal - 4 - indexOf); //воинское подразделение
-                    // Same assumption: OU sits before CN, separated by ", ".
-                    ou = "; " + allFirstAndLastName.Substring(indexFinal + 3, allFirstAndLastName.IndexOf("CN=") - 5 - indexFinal); //должность
-                }
-                else
-                {
-                    org = "; " + allFirstAndLastName.Substring(indexOf + 2, allFirstAndLastName.IndexOf("CN=") - 4 - indexOf);
-                }
-            }
+            string allFirstAndLastName = certificate.GetName();
+            // Каждое поле ищется в любом месте имени и кончается перед следующей запятой
+            string sertUserFirstAndLastName = Cripto.Get_Value(allFirstAndLastName, "CN");
+            string certOrg = Cripto.Get_Value(allFirstAndLastName, "O");
+            string certOu = Cripto.Get_Value(allFirstAndLastName, "OU");
+            if (certOrg != null)
+                org = "; " + certOrg; //воинское подразделение
+            if (certOu != null)
+                ou = "; " + certOu; //должность
 
             // The header ends with a newline so it can be split from the binary data that follows.
             userSertInfo = borderTag + "<info>Информация о получателе: " + sertUserFirstAndLastName + org + ou + ".</info>\n";
