@@ -19,6 +19,7 @@ namespace GarvoLin
         public ListOfCertificates(List<MyCert> Certificates, List<MyCert> CertificatesRed, List<MyCert> CertificatesYellow)
         {
             InitializeComponent();
+            MyStatic.SignOrNot = false;
             FillListOfCert(Certificates, CertificatesRed, CertificatesYellow);
         }
 
@@ -124,8 +125,8 @@ namespace GarvoLin
             // the cast gives null, and a null certificate is stored.
             if (List_Certificates.SelectedIndex >= 0)
             {
-                // Callers read SignOrNot and Certificate after the window closes; Cancel leaves
-                // both unchanged.
+                // Callers read SignOrNot and Certificate after the window closes; SignOrNot is
+                // cleared when the window opens, so Cancel leaves it false.
                 MyStatic.SignOrNot = true;
                 MyStatic.Certificate = List_Certificates.SelectedItem as MyCert;
                 Cancel();
