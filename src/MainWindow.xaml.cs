@@ -1151,6 +1151,7 @@ namespace GarvoLin
         {
             try
             {
+                richTextBox.Document.Blocks.Clear();
                 if (_thisXml != null)
 
                 {
