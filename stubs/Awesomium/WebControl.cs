@@ -26,7 +26,7 @@ namespace Awesomium.Windows.Controls
         public event FrameEventHandler LoadingFrameComplete;
 
         /// <summary>
-        /// Сообщение консоли страницы: двойной щелчок по строке с console.log('...') передает его текст
+        /// Сообщение консоли страницы: двойной щелчок по ссылке с console.log('...') передает его текст
         /// </summary>
         public event ConsoleMessageEventHandler ConsoleMessage;
 
@@ -37,9 +37,11 @@ namespace Awesomium.Windows.Controls
             VerticalScrollBarVisibility = ScrollBarVisibility.Auto;
             MouseDoubleClick += (sender, e) =>
             {
-                int index = GetLineIndexFromCharacterIndex(CaretIndex);
-                Match match = Regex.Match(index < 0 ? "" : GetLineText(index), @"console\.log\('([^']*)'\)");
-                if (match.Success)
+                // ближайший console.log('...') перед курсором в той же строке
+                string before = Text.Substring(0, CaretIndex);
+                int index = before.LastIndexOf("console.log('");
+                Match match = Regex.Match(index < 0 ? "" : Text.Substring(index), @"^console\.log\('([^'\n]*)'\)");
+                if (match.Success && before.IndexOf('\n', index) < 0)
                     ConsoleMessage?.Invoke(this, new ConsoleMessageEventArgs(match.Groups[1].Value));
             };
         }
