@@ -278,6 +278,7 @@ namespace GarvoLin
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             LoadSettingForm();
+            Associate();
             FillCertListForCrypt();
             FillCertList();
             AvtoLoad();
