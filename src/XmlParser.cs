@@ -70,7 +70,7 @@ namespace GarvoLin
             {
                 if (temp.Length <= 20)
                     temp = rxml.Read(temp);
-                while ((!temp.Contains("</container>") && !rxml.End || temp.Contains("<applications>")) && temp.Length >= 20)
+                while (!temp.Contains("</container>") && !rxml.End || temp.Contains("<applications>"))
                 {
                     if (temp.Contains("<applications>"))
                     {
@@ -104,7 +104,7 @@ namespace GarvoLin
                 temp = temp.Substring(index);
                 if (temp.Length <= 20)
                     temp = rxml.Read(temp);
-                while ((!temp.Contains("</applications>") && !rxml.End || temp.Contains("<application>")) && temp.Length >= 20)
+                while (!temp.Contains("</applications>") && !rxml.End || temp.Contains("<application>"))
                 {
                     if (temp.Contains("<application>"))
                     {
@@ -140,7 +140,7 @@ namespace GarvoLin
                 wxml.OpenApp(mydoc.Applications[mydoc.Applications.Count - 1].Href);
                 if (temp.Length <= 20)
                     temp = rxml.Read(temp);
-                while (!temp.Contains("</application>") && temp.Length >= 20 && !rxml.End)
+                while (!temp.Contains("</application>") && !rxml.End)
                 {
                     bool flag = true;
                     if (temp.Contains("download=\"") && temp.Contains("href=\""))

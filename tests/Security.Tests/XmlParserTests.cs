@@ -8,13 +8,13 @@ namespace GarvoLin.Tests
 {
     public class XmlParserTests
     {
-        private static Edoc Parse(string xml)
+        private static Edoc Parse(string xml, int size = 2097152)
         {
             string file = Path.GetTempFileName();
             File.WriteAllText(file, xml, new UTF8Encoding(false));
             try
             {
-                return new XmlParser().Pars(file, 2097152);
+                return new XmlParser().Pars(file, size);
             }
             finally
             {
@@ -53,6 +53,37 @@ namespace GarvoLin.Tests
             finally
             {
                 doc.Delete();
+            }
+        }
+
+        [Fact]
+        public void Pars_HrefEndingNearEndOfRead_KeepsReadingAndFindsBothApplications()
+        {
+            for (int length = 2900; length < 3100; length++)
+            {
+                byte[] data = new byte[length];
+                new Random(length).NextBytes(data);
+                string base64 = Convert.ToBase64String(data);
+                string xml = "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\r\n<document><container Id=\"electronic-document\"><text>Text</text><applications>"
+                    + "<application><a download=\"one.bin\" href=\"data:application/octet-stream;base64," + base64 + "\">1</a><name>One</name></application>"
+                    + "<application><a download=\"two.txt\" href=\"data:text/plain;base64,MTIz\">2</a><name>Two</name></application>"
+                    + "</applications></container><signaturesxml>\r\n</signaturesxml></document>";
+                int hrefEnd = xml.IndexOf("\">1</a>", StringComparison.Ordinal);
+                if (hrefEnd < 4096 - 40 || hrefEnd >= 4096)
+                    continue;
+
+                Edoc doc = Parse(xml, 4096);
+                try
+                {
+                    Assert.Equal(2, doc.Applications.Count);
+                    Assert.Equal("One (one.bin)", doc.Applications[0].ToString());
+                    Assert.Equal("Two (two.txt)", doc.Applications[1].ToString());
+                    Assert.Equal(base64, File.ReadAllText(doc.Applications[0].Href));
+                }
+                finally
+                {
+                    doc.Delete();
+                }
             }
         }
 
