@@ -375,7 +375,7 @@ namespace GarvoLin
         {
             try
             {
-                Regex rx = new Regex("( " + paramName + "|^" + paramName + ")=\".*\"");
+                Regex rx = new Regex("( " + paramName + "|^" + paramName + ")=\"([^\"]|\"\")*\"");
                 MatchCollection matches = rx.Matches(allText);
                 if (matches.Count > 0)
                     return matches[0].Value.Replace("\"", "").Split('=')[1];

@@ -240,7 +240,7 @@ namespace GarvoLin
             string org = ""; //воинское подразделение
             string ou = ""; //должность
             string allFirstAndLastName = certificate.GetName();
-            // Каждое поле ищется в любом месте имени и кончается перед следующей запятой
+            // Каждое поле ищется в любом месте имени и кончается перед следующей запятой, а в кавычках — на своей закрывающей кавычке
             string sertUserFirstAndLastName = Cripto.Get_Value(allFirstAndLastName, "CN");
             string certOrg = Cripto.Get_Value(allFirstAndLastName, "O");
             string certOu = Cripto.Get_Value(allFirstAndLastName, "OU");

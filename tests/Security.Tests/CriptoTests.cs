@@ -43,6 +43,17 @@ namespace GarvoLin.Tests
         }
 
         [Fact]
+        public void Get_Value_QuotedValueEndsAtItsOwnClosingQuote()
+        {
+            string quoted = "CN=\"Петров, Пётр\", O=\"ООО \"\"Тест\"\"\"";
+            Assert.Equal("Петров, Пётр", Cripto.Get_Value(quoted, "CN"));
+            Assert.Equal("ООО Тест", Cripto.Get_Value(quoted, "O"));
+            Assert.Equal("ООО Ромашка", Cripto.Get_Value("O=\"ООО \"\"Ромашка\"\"\", STREET=\"ул. Ленина, 1\"", "O"));
+            Assert.Equal("Иванов Иван", Cripto.Get_Value("CN=Иванов Иван, O=Org", "CN"));
+            Assert.Equal("Org", Cripto.Get_Value("CN=Иванов Иван, O=Org", "O"));
+        }
+
+        [Fact]
         public void FileSignCadesBesX_SignatureChecksUntilContainerIsChanged()
         {
             WithCertificate(cert =>
