@@ -158,9 +158,8 @@ namespace GarvoLin
             }
             catch (Exception s2)
             {
-                System.Windows.MessageBox.Show("Возникла ошибка при попытке осуществить поддписание документа: " + s2.Message);
                 xmlDocument.Seek(0, System.IO.SeekOrigin.Begin);
-                return xmlDocument;
+                throw new Exception("Возникла ошибка при попытке осуществить поддписание документа: " + s2.Message);
             }
 
 
@@ -191,8 +190,7 @@ namespace GarvoLin
             }
             catch (Exception s2)
             {
-                System.Windows.MessageBox.Show("Возникла ошибка при попытке осуществить поддписание документа: " + s2.Message);
-                return xmlDocument;
+                throw new Exception("Возникла ошибка при попытке осуществить поддписание документа: " + s2.Message);
             }
 
 
@@ -215,7 +213,7 @@ namespace GarvoLin
                 {
                     MyCertificate cert = new MyCertificate();
                     cert.Certificate1 = item.Certificate;
-                    cert.date = (DateTime)item.SigningTime;
+                    cert.date = item.SigningTime.GetValueOrDefault();
                     cert.rootThumbprint = Get_Thumbprint(item.Certificate);
                     if (item.IsValid && item.CertificateValid)
                     {
@@ -230,7 +228,7 @@ namespace GarvoLin
                     if (item.IsValid && !item.CertificateValid)
                     {
                         cert.flag = false;
-                        cert.error = "Не удалось проверить подпись из-за ошибки: " + item.ChainStatus[0].StatusInformation;
+                        cert.error = "Не удалось проверить подпись из-за ошибки: " + (item.ChainStatus.Length > 0 ? item.ChainStatus[0].StatusInformation : item.Message);
                     }
 
                     if (!CommonFunctions.CheckRootCertificate(cert.rootThumbprint))
@@ -255,6 +253,7 @@ namespace GarvoLin
             }
             catch (Exception s3)
             {
+                throw new Exception("Не удалось проверить подписи документа: " + s3.Message);
             }
             return mycerts;
         }
@@ -269,7 +268,7 @@ namespace GarvoLin
                 {
                     MyCertificate cert = new MyCertificate();
                     cert.Certificate1 = item.Certificate;
-                    cert.date = (DateTime)item.SigningTime;
+                    cert.date = item.SigningTime.GetValueOrDefault();
                     cert.rootThumbprint = Get_Thumbprint(item.Certificate);
                     if (item.IsValid && item.CertificateValid)
                     {
@@ -284,7 +283,7 @@ namespace GarvoLin
                     if (item.IsValid && !item.CertificateValid)
                     {
                         cert.flag = false;
-                        cert.error = "Не удалось проверить подпись из-за ошибки: " + item.ChainStatus[0].StatusInformation;
+                        cert.error = "Не удалось проверить подпись из-за ошибки: " + (item.ChainStatus.Length > 0 ? item.ChainStatus[0].StatusInformation : item.Message);
                     }
 
                     if (!CommonFunctions.CheckRootCertificate(cert.rootThumbprint))
@@ -310,6 +309,7 @@ namespace GarvoLin
             }
             catch (Exception s3)
             {
+                throw new Exception("Не удалось проверить подписи документа: " + s3.Message);
             }
             return mycerts;
         }

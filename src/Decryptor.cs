@@ -29,7 +29,7 @@ namespace GarvoLin
 
         public void Decrypt()
         {
-            DecryptFile((RSACryptoServiceProvider)certificate.PrivateKey);
+            DecryptFile(certificate.GetRSAPrivateKey());
         }
 
         public string GetPath()
@@ -37,7 +37,7 @@ namespace GarvoLin
             return pathToXML;
         }
 
-        private void DecryptFile(RSACryptoServiceProvider rsaPrivateKey)
+        private void DecryptFile(RSA rsaPrivateKey)
         {
             try
             {   // Создание экземпляра класса AES для симметричного ключа
@@ -79,7 +79,7 @@ namespace GarvoLin
                         inputFileStream.Read(IV, 0, LenIV);
 
                         // Расшифровка симметричного ключа, для последующей дешифровки основной ключевой последовательности 
-                        byte[] KeyDecrypted = rsaPrivateKey.Decrypt(KeyEncrypted, false);
+                        byte[] KeyDecrypted = rsaPrivateKey.Decrypt(KeyEncrypted, RSAEncryptionPadding.Pkcs1);
 
                         // Создание расшифровывателя. 
                          using (ICryptoTransform transform = aesM.CreateDecryptor(KeyDecrypted, IV))
@@ -149,20 +149,19 @@ namespace GarvoLin
         {
             try
             {
-                FileStream read = new FileStream(tempDecrFile, FileMode.Open, FileAccess.Read);
-                FileStream write = new FileStream(pathToFile, FileMode.OpenOrCreate, FileAccess.Write);
-
-                int bufferLen = 2097152;  // 2 MB
-                byte[] buffer = new byte[bufferLen];
-                int numBytes;
-
-                // Буффер начинает заполняться считанными байтами 
-                while ((numBytes = read.Read(buffer, 0, bufferLen)) > 0)
+                using (FileStream read = new FileStream(tempDecrFile, FileMode.Open, FileAccess.Read))
+                using (FileStream write = new FileStream(pathToFile, FileMode.Create, FileAccess.Write))
                 {
-                    write.Write(buffer, 0, numBytes);
+                    int bufferLen = 2097152;  // 2 MB
+                    byte[] buffer = new byte[bufferLen];
+                    int numBytes;
+
+                    // Буффер начинает заполняться считанными байтами 
+                    while ((numBytes = read.Read(buffer, 0, bufferLen)) > 0)
+                    {
+                        write.Write(buffer, 0, numBytes);
+                    }
                 }
-                write.Close();
-                read.Close();
                 pathToXML = pathToFile;
                 File.Delete(tempDecrFile);
             }

@@ -193,26 +193,24 @@ namespace GarvoLin
             try
             {
                 //открываем входной поток
-                FileStream fileStreamIncoming = new FileStream(tempEncrFile, FileMode.Open, FileAccess.Read);
+                using (FileStream fileStreamIncoming = new FileStream(tempEncrFile, FileMode.Open, FileAccess.Read))
                 //открываем выходной поток
-                FileStream fileStreamInZip = new FileStream(pathToFile, FileMode.Create, FileAccess.Write);
-
-                // буфер копирования 2 мб.
-                int bufferSize = 2 * 1024 * 1024;
-                long sizeSourceFile = 0;
-                int readingBytes;
-                byte[] buffer = new byte[bufferSize];
-                do
+                using (FileStream fileStreamInZip = new FileStream(pathToFile, FileMode.Create, FileAccess.Write))
                 {
-                    //читаем из потока во внутренний буфер
-                    readingBytes = fileStreamIncoming.Read(buffer, 0, bufferSize);
-                    //отдаем из внутреннего буфера во внешний поток
-                    fileStreamInZip.Write(buffer, 0, readingBytes);
-                    sizeSourceFile += readingBytes;
-                } while (readingBytes == bufferSize);
-
-                fileStreamInZip.Close();
-                fileStreamIncoming.Close();
+                    // буфер копирования 2 мб.
+                    int bufferSize = 2 * 1024 * 1024;
+                    long sizeSourceFile = 0;
+                    int readingBytes;
+                    byte[] buffer = new byte[bufferSize];
+                    do
+                    {
+                        //читаем из потока во внутренний буфер
+                        readingBytes = fileStreamIncoming.Read(buffer, 0, bufferSize);
+                        //отдаем из внутреннего буфера во внешний поток
+                        fileStreamInZip.Write(buffer, 0, readingBytes);
+                        sizeSourceFile += readingBytes;
+                    } while (readingBytes == bufferSize);
+                }
 
                 // The temp file is removed only after a successful copy; any exception leaves it
                 // in place.

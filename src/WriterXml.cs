@@ -13,12 +13,13 @@ namespace GarvoLin
         {
             try
             {
-                _fConteiner = new FileStream(fConteiner, FileMode.OpenOrCreate, FileAccess.Write);
-                _fModfile = new FileStream(fModfile, FileMode.OpenOrCreate, FileAccess.Write);
+                _fConteiner = new FileStream(fConteiner, FileMode.Create, FileAccess.Write);
+                _fModfile = new FileStream(fModfile, FileMode.Create, FileAccess.Write);
                 _fapp = null;
             }
             catch (Exception e)
             {
+                _fConteiner?.Close();
                 throw new Exception("Ошибка открытия файла: \n" + e.Message);
             }
         }
@@ -39,7 +40,7 @@ namespace GarvoLin
         {
             try
             {
-                _fapp = new FileStream(fapp, FileMode.OpenOrCreate, FileAccess.Write);
+                _fapp = new FileStream(fapp, FileMode.Create, FileAccess.Write);
             }
             catch (Exception e)
             {

@@ -14,7 +14,16 @@ namespace GarvoLin
                 mydoc = new Edoc();
                 mydoc.Modfile = mydoc.Modfile + ".xml";
                 ReaderXml rxml = new ReaderXml(filename, size);
-                WriterXml wxml = new WriterXml(mydoc.Container, mydoc.Modfile);
+                WriterXml wxml;
+                try
+                {
+                    wxml = new WriterXml(mydoc.Container, mydoc.Modfile);
+                }
+                catch
+                {
+                    rxml.Close();
+                    throw;
+                }
                 try
                 {
                     string temp = ParsBefoConteiner(rxml, wxml);

@@ -70,6 +70,11 @@ namespace GarvoLin.Tests
                 signature = Assert.Single(Cripto.FileVerifySignatureX(xml));
                 Assert.False(signature.flag);
                 Assert.Contains("подписанные данные или подпись изменены", signature.error);
+
+                // подпись без времени подписания остается в списке
+                XmlNode time = xml.GetElementsByTagName("SigningTime", "http://uri.etsi.org/01903/v1.3.2#")[0];
+                time.ParentNode.RemoveChild(time);
+                Assert.False(Assert.Single(Cripto.FileVerifySignatureX(xml)).flag);
             });
         }
 

@@ -87,6 +87,30 @@ namespace GarvoLin.Tests
             }
         }
 
+        [Fact]
+        public void WriterXml_OverwritesLongerFilesWithoutOldTail()
+        {
+            string conteiner = Path.GetTempFileName(), modfile = Path.GetTempFileName(), app = Path.GetTempFileName();
+            try
+            {
+                foreach (string file in new[] { conteiner, modfile, app })
+                    File.WriteAllText(file, "прежнее длинное содержимое");
+                WriterXml wxml = new WriterXml(conteiner, modfile);
+                wxml.OpenApp(app);
+                wxml.WriteConteiner("новое");
+                wxml.WriteModfile("новое");
+                wxml.WriteApp("новое");
+                wxml.Close();
+                Assert.All(new[] { conteiner, modfile, app }, file => Assert.Equal("новое", File.ReadAllText(file)));
+            }
+            finally
+            {
+                File.Delete(conteiner);
+                File.Delete(modfile);
+                File.Delete(app);
+            }
+        }
+
         [Theory]
         [InlineData("<?xml version=\"1.0\"?><document><text>Обычный XML без контейнера</text></document>", "<container")]
         [InlineData("<?xml version=\"1.0\"?><document><container><text>Текст</text></container></document>", "<signaturesxml>")]
