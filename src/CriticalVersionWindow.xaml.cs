@@ -44,8 +44,8 @@ namespace GarvoLin
                 {
                     System.IO.File.Delete(fileFind);
                 }
-                WebClient WebClient = new WebClient();
-                WebClient.DownloadFile(@"http://updates.example/UpdateGarvoLin/update.exe", client);
+                using (WebClient WebClient = new WebClient())
+                    WebClient.DownloadFile(@"https://updates.example/UpdateGarvoLin/update.exe", client);
                 Process proc = new Process();
                 proc.StartInfo.FileName = client;
                 proc.StartInfo.UseShellExecute = true;

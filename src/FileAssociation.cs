@@ -10,7 +10,8 @@ namespace GarvoLin
         public static void Associate(string extension, string progId, string description, string icon, string application)
             //extension - расширение файла, ProgId - ID программы, icon - иконка, "application" - программа с ключами(напр. приложение.exe "%1")
         {
-            Microsoft.Win32.Registry.ClassesRoot?.CreateSubKey(extension)?.SetValue("", progId);
+            using (Microsoft.Win32.RegistryKey extensionKey = Microsoft.Win32.Registry.ClassesRoot?.CreateSubKey(extension))
+                extensionKey?.SetValue("", progId ?? string.Empty);
             if (string.IsNullOrEmpty(progId))
                 return;
 
@@ -19,15 +20,18 @@ namespace GarvoLin
                 if (description != null)
                     key?.SetValue("", description);
                 if (icon != null)
-                    key?.CreateSubKey("DefaultIcon")?.SetValue("", ToShortPathName(icon));
+                    using (Microsoft.Win32.RegistryKey iconKey = key?.CreateSubKey("DefaultIcon"))
+                        iconKey?.SetValue("", ToShortPathName(icon));
                 if (application != null)
-                    key?.CreateSubKey(@"Shell\Open\Command")?.SetValue("", ToShortPathName(application) + " \"%1\"");
+                    using (Microsoft.Win32.RegistryKey commandKey = key?.CreateSubKey(@"Shell\Open\Command"))
+                        commandKey?.SetValue("", ToShortPathName(application) + " \"%1\"");
             }
         }
 
         public static bool IsAssociated(string extension)
         {
-            return (Microsoft.Win32.Registry.ClassesRoot.OpenSubKey(extension, false) != null);
+            using (Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey(extension, false))
+                return (key != null);
         }
 
         [DllImport("Kernel32.dll")]
@@ -38,7 +42,9 @@ namespace GarvoLin
         {
             StringBuilder s = new StringBuilder(1000);
             uint iSize = (uint)s.Capacity;
-            GetShortPathName(longName, s, iSize);
+            //если короткое имя получить не удалось (нет файла, в строке есть ключи), пишется исходная строка
+            if (GetShortPathName(longName, s, iSize) == 0)
+                return longName;
             return s.ToString();
         }
     }

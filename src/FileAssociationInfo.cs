@@ -20,10 +20,11 @@ namespace GarvoLin
                 var reg = Registry.ClassesRoot;
                 try
                 {
-                    var keyExtension = reg.OpenSubKey(_extension);
-
-                    if (keyExtension == null)
-                        return false;
+                    using (var keyExtension = reg.OpenSubKey(_extension))
+                    {
+                        if (keyExtension == null)
+                            return false;
+                    }
                 }
                 catch (Exception exp)
                 {
@@ -83,13 +84,16 @@ namespace GarvoLin
 
             for (int i = 0; i < splitedPath.Length; i++)
             {
-                root = root.OpenSubKey(splitedPath[i]);
+                //открытый на прошлом шаге ключ закрывается (Registry.ClassesRoot при этом не закрывается)
+                using (RegistryKey parent = root)
+                    root = parent.OpenSubKey(splitedPath[i]);
                 if (root == null)
                     return null;
 
                 if (i == splitedPath.Length - 1)
                 {
-                    return root.GetValue(valueName, null, RegistryValueOptions.DoNotExpandEnvironmentNames);
+                    using (root)
+                        return root.GetValue(valueName, null, RegistryValueOptions.DoNotExpandEnvironmentNames);
                 }
             }
 

@@ -121,9 +121,8 @@ namespace GarvoLin
 
         private void Sign()
         {
-            // Separator and warning rows can be selected too; then SelectedItem is not a MyCert,
-            // the cast gives null, and a null certificate is stored.
-            if (List_Certificates.SelectedIndex >= 0)
+            // Separator and warning rows can be selected too; they are not a MyCert and do not sign.
+            if (List_Certificates.SelectedItem is MyCert)
             {
                 // Callers read SignOrNot and Certificate after the window closes; SignOrNot is
                 // cleared when the window opens, so Cancel leaves it false.

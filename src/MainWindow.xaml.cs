@@ -78,7 +78,7 @@ namespace GarvoLin
         private void B_close_MouseDown(object sender, MouseButtonEventArgs e)
         {
 
-            File.Delete("XFileName50900X.cer");
+            File.Delete(Path.Combine(Path.GetTempPath(), "XFileName50900X.cer"));
             Close();
 
 
@@ -332,7 +332,7 @@ namespace GarvoLin
                 }
                 if (rawData != null)
                 {
-                    string certFile = "XFileName50900X.cer";
+                    string certFile = Path.Combine(Path.GetTempPath(), "XFileName50900X.cer");
                     using (var writer = new BinaryWriter(File.Open(certFile, FileMode.Create)))
                     {
                         writer.Write(rawData);
@@ -375,7 +375,7 @@ namespace GarvoLin
         {
             try
             {
-                Bitmap bitmap = new Bitmap(WebBr_to_Bitmap());
+                Bitmap bitmap = WebBr_to_Bitmap();
                 int height = Convert.ToInt32(WebBrouser.ExecuteJavascriptWithResult("document.documentElement.scrollHeight").ToString());
                 new ChooseApplication(_thisXml, bitmap, height, Signatures) { Owner = this }.ShowDialog();
             }
@@ -524,9 +524,10 @@ namespace GarvoLin
         public void SignCadesBes() //подписывание cades bes
         {
 
-            if (List_Certificates.SelectedIndex >= 0)
+            //строки желтых и красных сертификатов хранят сертификат в Tag, разделители - ничего
+            var Certifi = List_Certificates.SelectedItem as MyCert ?? (List_Certificates.SelectedItem as ListBoxItem)?.Tag as MyCert;
+            if (Certifi != null)
             {
-                var Certifi = List_Certificates.SelectedItem as MyCert;
                 SignCadesBes(Certifi);
             }
             else MessageBox.Show("Выберите сертификат для подписи");
@@ -695,7 +696,7 @@ namespace GarvoLin
             {
                 LoadFile(openFileDialog.FileName);
             }
-            else _openFileDialog1FileName = "";      
+            else if (_thisXml == null) _openFileDialog1FileName = "";      
         }
 
         private void SelectXMLFile()
@@ -752,9 +753,8 @@ namespace GarvoLin
                         _thisXml.xmlStream.Seek(0, SeekOrigin.Begin);
 
 
-                    FileStream saveStream = new FileStream(pathToFile, FileMode.Create, FileAccess.Write);
-                    _thisXml.xmlStream.CopyTo(saveStream);
-                    saveStream.Dispose();
+                    using (FileStream saveStream = new FileStream(pathToFile, FileMode.Create, FileAccess.Write))
+                        _thisXml.xmlStream.CopyTo(saveStream);
 
                     _thisXml.xmlStream.Seek(0, SeekOrigin.Begin);
                 }
@@ -772,9 +772,8 @@ namespace GarvoLin
                 {
                     
                    
-                    XmlTextWriter writer = new XmlTextWriter(pathToFile, new UTF8Encoding(false));
-                    _thisXml.xmlDocument.WriteTo(writer);
-                    writer.Close();
+                    using (XmlTextWriter writer = new XmlTextWriter(pathToFile, new UTF8Encoding(false)))
+                        _thisXml.xmlDocument.WriteTo(writer);
                 }
 
                 catch (Exception)
@@ -828,6 +827,11 @@ namespace GarvoLin
             int indf2 = s.IndexOf("</thumbprint>");
             int indi1 = s.IndexOf("<info>");
             int indi2 = s.IndexOf("</info>");
+            if (indf1 < 0 || indf2 != indf1 + 12 + 40 || indi1 < 0 || indi2 < indi1)
+            {
+                MessageBox.Show("Не удалось прочитать сведения о получателе зашифрованного документа");
+                return null;
+            }
 
             string thumb = s.Substring(indf1 + 12, 40);
             string info = s.Substring(indi1 + 6, (indi2 - indi1 - 6));
@@ -849,24 +853,21 @@ namespace GarvoLin
 
         private string RecordingENC(String path, String pathNew)
         {
-            FileStream filestr = new FileStream(path, FileMode.Open);
-            StreamReader streader = new StreamReader(filestr);
-            FileStream nfilestr = new FileStream(pathNew, FileMode.Create);
+            using (FileStream filestr = new FileStream(path, FileMode.Open))
+            using (StreamReader streader = new StreamReader(filestr))
+            using (FileStream nfilestr = new FileStream(pathNew, FileMode.Create))
+            {
+                string FirstLine = streader.ReadLine(); //Построчное чтение файла.
 
-            string FirstLine = streader.ReadLine(); //Построчное чтение файла.
-
-            Encoding enc = Encoding.UTF8;
-            byte[] fBytes = enc.GetBytes(FirstLine);
-            filestr.Seek(fBytes.Length + 1, SeekOrigin.Begin);
+                Encoding enc = Encoding.UTF8;
+                byte[] fBytes = enc.GetBytes(FirstLine);
+                filestr.Seek(fBytes.Length + 1, SeekOrigin.Begin);
 
 
-            filestr.CopyTo(nfilestr);
+                filestr.CopyTo(nfilestr);
 
-            filestr.Close();
-            streader.Close();
-            nfilestr.Close();
-
-            return FirstLine;
+                return FirstLine;
+            }
 
         }
 
@@ -897,7 +898,7 @@ namespace GarvoLin
                 if ((_thisXml.Signature != null) && (_thisXml.Signature.Length > 2))
                 {
                     _thisXml.Signature = "YES";
-                    FileStream fs = new FileStream(filename, FileMode.OpenOrCreate);
+                    FileStream fs = new FileStream(filename, FileMode.Open, FileAccess.Read);
                     MemoryStream memoryStream = new MemoryStream();
                     fs.CopyTo(memoryStream);
                     memoryStream.Seek(0, SeekOrigin.Begin);
@@ -1017,6 +1018,9 @@ namespace GarvoLin
         {
             try
             {
+                //сообщение консоли может послать и скрипт документа: приложение открывается только с согласия пользователя
+                if (MessageBox.Show("Открыть приложение " + _thisXml.Applications[nomer] + "?", "Открытие приложения", MessageBoxButton.YesNo, MessageBoxImage.Question) != MessageBoxResult.Yes)
+                    return;
                 System.Diagnostics.Process.Start(SaveApp(_thisXml.Applications[nomer]));
             }
             catch
@@ -1102,7 +1106,7 @@ namespace GarvoLin
                 if (args.Length > 2)
                 {
                     //куда сохранять документ если требуется
-                    if (Directory.Exists(Path.GetDirectoryName(args[2])))
+                    if (Directory.Exists(Path.GetDirectoryName(Path.GetFullPath(args[2]))))
                     {
                         if (Path.GetExtension(args[2]) == ".xml")
                         {
@@ -1113,8 +1117,8 @@ namespace GarvoLin
 
                     if (args.Length > 3)
                     {
+                        //подписанный документ сохраняет сам SignCadesBes, неподписанный не сохраняется
                         SignCadesBes(args[3]);
-                        AvtoSave();
                         Close();
                     }
                 }
@@ -1250,7 +1254,10 @@ namespace GarvoLin
                 ((BitmapSurface)webView.Surface).SaveToPNG(outfile);
             }
 
-            im = new Bitmap(outfile);
+            //копия в памяти, чтобы файл снимка не оставался занятым
+            using (Bitmap png = new Bitmap(outfile))
+                im = new Bitmap(png);
+            File.Delete(outfile);
 
             return im;
         }

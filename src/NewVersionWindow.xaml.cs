@@ -56,7 +56,7 @@ namespace GarvoLin
             try
             {
                 //Создаем имя загружаемого файла
-                string ProcessName = "v." + NewVersion.ToString() + "(" + DateTime.Now.Day + "." + DateTime.Now.Month + "." + DateTime.Now.Year + ")" + "AP.exe";
+                string ProcessName = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "v." + NewVersion.ToString() + "(" + DateTime.Now.Day + "." + DateTime.Now.Month + "." + DateTime.Now.Year + ")" + "AP.exe");
 
                 string patch2 = System.IO.Path.GetTempPath();
                 string[] File2 = Directory.GetFiles(patch2, "*AP.exe");
@@ -67,8 +67,8 @@ namespace GarvoLin
                 }
                 //Закачиваем файл обновления и запускаем его
 
-                var webClient = new System.Net.WebClient();
-                webClient.DownloadFile("http://updates.example/UpdateGarvoLin/update.exe", ProcessName);
+                using (var webClient = new System.Net.WebClient())
+                    webClient.DownloadFile("https://updates.example/UpdateGarvoLin/update.exe", ProcessName);
 
                 Process proc = new Process();
                 proc.StartInfo.FileName = ProcessName;
