@@ -28,9 +28,9 @@ namespace GarvoLin
                 try
                 {
 
-                    X509Certificate2Collection param = store.Certificates.Find(
+                    X509Certificate2Collection certificates = store.Certificates.Find(
                     X509FindType.FindByTimeValid, System.DateTime.Now, false);
-                    X509Certificate2Enumerator en = param.GetEnumerator();
+                    X509Certificate2Enumerator en = certificates.GetEnumerator();
                     while (en.MoveNext())
                     {
                         X509Certificate2 currentCert = en.Current;
@@ -54,9 +54,9 @@ namespace GarvoLin
                     }
 
                 }
-                catch (Exception s5)
+                catch (Exception e)
                 {
-                    Logger.Log.Info("Ошибка при перечислении сертификатов: " + s5.Message);
+                    Logger.Log.Info("Ошибка при перечислении сертификатов: " + e.Message);
                 }
                 finally
                 {
@@ -65,33 +65,33 @@ namespace GarvoLin
                 }
 
             }
-            catch (Exception s2)
+            catch (Exception e)
             {
-                Logger.Log.Info("Возникла ошибка при попытке обращения к хранилишу сертифекатов: " + s2.Message);
-                System.Windows.MessageBox.Show("Возникла ошибка при попытке обращения к хранилишу сертифекатов: " + s2.Message);
+                Logger.Log.Info("Возникла ошибка при попытке обращения к хранилишу сертифекатов: " + e.Message);
+                System.Windows.MessageBox.Show("Возникла ошибка при попытке обращения к хранилишу сертифекатов: " + e.Message);
             }
             return mycert;
         }
         /// <summary>
         /// Позволяет получить конкретный сертификат с выбранным отпечатком
         /// </summary>
-        /// <param name="seleCert">Сертификат</param>
+        /// <certificates name="seleCert">Сертификат</certificates>
         /// <returns> сертифекат</returns>
         private static X509Certificate2 GetCertificate(MyCert seleCert)
         {
             try
             {
-                X509Store store2 = new X509Store(StoreLocation.CurrentUser);
-                store2.Open(OpenFlags.ReadOnly);
+                X509Store store = new X509Store(StoreLocation.CurrentUser);
+                store.Open(OpenFlags.ReadOnly);
                 try
                 {
                     if (seleCert != null)
                     {
 
-                        X509Certificate2Collection param2 = store2.Certificates.Find(
+                        X509Certificate2Collection found = store.Certificates.Find(
                             X509FindType.FindByThumbprint, seleCert.Thumbprint, false);
-                        if (param2.Count > 0)
-                            return param2[0];
+                        if (found.Count > 0)
+                            return found[0];
                     }
                     System.Windows.MessageBox.Show("Выбранный сертифекат не найден");
                     return null;
@@ -105,7 +105,7 @@ namespace GarvoLin
                 finally
                 {
 
-                    store2.Close();
+                    store.Close();
                 }
             }
             catch (Exception exception2)
@@ -119,13 +119,13 @@ namespace GarvoLin
         /// <summary>
         /// Вызывает функцию подписания XML документа и возвращает результат в виде xml - документа
         /// </summary>
-        /// <param name="xmlDocument">Файл xml - документа</param>
-        /// <param name="seleCert">Сертификат которым будет произваться подписание</param>
-        /// <param name="isFirst">Является ли подпись первои</param>
+        /// <certificates name="xmlDocument">Файл xml - документа</certificates>
+        /// <certificates name="seleCert">Сертификат которым будет произваться подписание</certificates>
+        /// <certificates name="isFirst">Является ли подпись первои</certificates>
         /// <returns>Подписанный документ</returns>
         public static Stream FileSignCadesBes(Stream xmlDocument, MyCert seleCert, bool isFirst = true, bool isParallelSignature = false)
         {
-            X509Certificate2 seleCert2 = GetCertificate(seleCert);
+            X509Certificate2 certificate = GetCertificate(seleCert);
             Stream Result = new System.IO.MemoryStream();
             SignatureFormat format = SignatureFormat.CAdES_BES;
             string adress = null;
@@ -140,26 +140,26 @@ namespace GarvoLin
                 {
                     if (isFirst)
                     {
-                        Result = APB.CryptoLib.PELDERIX.PelderixSign.SignXml(xmlDocument, seleCert2,
+                        Result = APB.CryptoLib.PELDERIX.PelderixSign.SignXml(xmlDocument, certificate,
                             DigestMethod.SHA256, format, isParallelSignature, adress);
                     }
                     else
                     {
-                        Result = APB.CryptoLib.PELDERIX.PelderixSign.CoSignXml(xmlDocument, seleCert2,
+                        Result = APB.CryptoLib.PELDERIX.PelderixSign.CoSignXml(xmlDocument, certificate,
                             DigestMethod.SHA256, format, adress);
                     }
                 }
                 else
                 {
-                    Result = APB.CryptoLib.PELDERIX.PelderixSign.SignXml(xmlDocument, seleCert2,
+                    Result = APB.CryptoLib.PELDERIX.PelderixSign.SignXml(xmlDocument, certificate,
                             DigestMethod.SHA256, format, isParallelSignature, adress);
                 }
 
             }
-            catch (Exception s2)
+            catch (Exception e)
             {
                 xmlDocument.Seek(0, System.IO.SeekOrigin.Begin);
-                throw new Exception("Возникла ошибка при попытке осуществить поддписание документа: " + s2.Message);
+                throw new Exception("Возникла ошибка при попытке осуществить поддписание документа: " + e.Message);
             }
 
 
@@ -169,7 +169,7 @@ namespace GarvoLin
 
         public static XmlDocument FileSignCadesBesX(XmlDocument xmlDocument, MyCert seleCert)
         {
-            X509Certificate2 seleCert2 = GetCertificate(seleCert);
+            X509Certificate2 certificate = GetCertificate(seleCert);
             APB.CryptoLib.Xades.Signature.Parameters.SignaturePackaging signFormat = APB.CryptoLib.Xades.Signature.Parameters.SignaturePackaging.ENVELOPED;
             APB.CryptoLib.Xades.Upgraders.SignatureFormat signType = APB.CryptoLib.Xades.Upgraders.SignatureFormat.CAdES_BES;
             APB.CryptoLib.Xades.Crypto.SignatureMethod signMethod = SignatureMethod.RSAwithSHA256;
@@ -183,14 +183,14 @@ namespace GarvoLin
 
             try
             {
-                XmlDocument result = APB.CryptoLib.Xades.XadesSign.SignXml(xmlDocument, seleCert2, signFormat,
+                XmlDocument result = APB.CryptoLib.Xades.XadesSign.SignXml(xmlDocument, certificate, signFormat,
                     signMethod, signType, tspAdress, "electronic-document", null, null);
                 return result;
 
             }
-            catch (Exception s2)
+            catch (Exception e)
             {
-                throw new Exception("Возникла ошибка при попытке осуществить поддписание документа: " + s2.Message);
+                throw new Exception("Возникла ошибка при попытке осуществить поддписание документа: " + e.Message);
             }
 
 
@@ -200,7 +200,7 @@ namespace GarvoLin
         /// <summary>
         /// Надстройка над библиотечной функцией проверки подленности электронного документа
         /// </summary>
-        /// <param name="xmlDocument"> xml - документ</param>
+        /// <certificates name="xmlDocument"> xml - документ</certificates>
         /// <returns>список подписей к документу</returns>
         public static List<MyCertificate> FileVerifySignature(Stream xmlDocument)
         {
@@ -212,22 +212,22 @@ namespace GarvoLin
                 foreach (var item in readResult)
                 {
                     MyCertificate cert = new MyCertificate();
-                    cert.Certificate1 = item.Certificate;
+                    cert.Certificate = item.Certificate;
                     cert.date = item.SigningTime.GetValueOrDefault();
                     cert.rootThumbprint = Get_Thumbprint(item.Certificate);
                     if (item.IsValid && item.CertificateValid)
                     {
-                        cert.flag = true;
+                        cert.isValid = true;
 
                     }
                     if (!item.IsValid)
                     {
-                        cert.flag = false;
+                        cert.isValid = false;
                         cert.error = "Не удалось проверить подпись из-за ошибки: " + item.Message;
                     }
                     if (item.IsValid && !item.CertificateValid)
                     {
-                        cert.flag = false;
+                        cert.isValid = false;
                         cert.error = "Не удалось проверить подпись из-за ошибки: " + (item.ChainStatus.Length > 0 ? item.ChainStatus[0].StatusInformation : item.Message);
                     }
 
@@ -243,7 +243,7 @@ namespace GarvoLin
                     {
                         cert.ShtamTime = new MyCertificate.MyShtamp();
                         cert.ShtamTime.date = item.TimeStampInfo.GenTime.ToLocalTime();
-                        cert.ShtamTime.Certificate1 = item.TimeStampCertificate;
+                        cert.ShtamTime.Certificate = item.TimeStampCertificate;
                         cert.ShtamTime.Nonce = item.TimeStampInfo.Nonce.ToString();
                         cert.ShtamTime.SerialNumber = item.TimeStampInfo.SerialNumber.ToString();
                     }
@@ -251,9 +251,9 @@ namespace GarvoLin
                 }
 
             }
-            catch (Exception s3)
+            catch (Exception e)
             {
-                throw new Exception("Не удалось проверить подписи документа: " + s3.Message);
+                throw new Exception("Не удалось проверить подписи документа: " + e.Message);
             }
             return mycerts;
         }
@@ -267,22 +267,22 @@ namespace GarvoLin
                 foreach (var item in readResult)
                 {
                     MyCertificate cert = new MyCertificate();
-                    cert.Certificate1 = item.Certificate;
+                    cert.Certificate = item.Certificate;
                     cert.date = item.SigningTime.GetValueOrDefault();
                     cert.rootThumbprint = Get_Thumbprint(item.Certificate);
                     if (item.IsValid && item.CertificateValid)
                     {
-                        cert.flag = true;
+                        cert.isValid = true;
 
                     }
                     if (!item.IsValid)
                     {
-                        cert.flag = false;
+                        cert.isValid = false;
                         cert.error = "Не удалось проверить подпись из-за ошибки: " + item.Message;
                     }
                     if (item.IsValid && !item.CertificateValid)
                     {
-                        cert.flag = false;
+                        cert.isValid = false;
                         cert.error = "Не удалось проверить подпись из-за ошибки: " + (item.ChainStatus.Length > 0 ? item.ChainStatus[0].StatusInformation : item.Message);
                     }
 
@@ -298,7 +298,7 @@ namespace GarvoLin
                     {
                         cert.ShtamTime = new MyCertificate.MyShtamp();
                         cert.ShtamTime.date = item.TimeStampInfo.GenTime.ToLocalTime();
-                        cert.ShtamTime.Certificate1 = item.TimeStampCertificate;
+                        cert.ShtamTime.Certificate = item.TimeStampCertificate;
                         cert.ShtamTime.Nonce = item.TimeStampInfo.Nonce.ToString();
                         cert.ShtamTime.SerialNumber = item.TimeStampInfo.SerialNumber.ToString();
                     }
@@ -307,9 +307,9 @@ namespace GarvoLin
                 }
 
             }
-            catch (Exception s3)
+            catch (Exception e)
             {
-                throw new Exception("Не удалось проверить подписи документа: " + s3.Message);
+                throw new Exception("Не удалось проверить подписи документа: " + e.Message);
             }
             return mycerts;
         }
@@ -321,7 +321,7 @@ namespace GarvoLin
         /// Преобразует данные о сертификате из сложной структуры в короткую отображаемую строку вида
         /// {Имя владельца};{Имя организации} (Сертификат действет до {Дата истечения})
         /// </summary>
-        /// <param name="myCert">X.509 сертификат издателя</param>
+        /// <certificates name="myCert">X.509 сертификат издателя</certificates>
         /// <returns>Строку с данными по сертификату</returns>
         private static string CertToFullString(X509Certificate2 myCert)
         {
@@ -329,11 +329,11 @@ namespace GarvoLin
             {
                 string cert = "";
                 string certStr = myCert.SubjectName.Name;
-                string certName1 = Get_Value(certStr, "O");
+                string org = Get_Value(certStr, "O");
                 string CN = Get_Value(certStr, "CN");
                 string toTime = myCert.NotAfter.ToString("dd.MM.yyyy HH:mm:ss");
-                if (certName1 != null)
-                    cert = CN + "; " + certName1;
+                if (org != null)
+                    cert = CN + "; " + org;
                 else
                     cert = CN;
                 cert = cert + " (Действует до: " + toTime + ")";
@@ -350,7 +350,7 @@ namespace GarvoLin
         /// Преобразует данные о сертификате из сложной структуры в короткую отображаемую строку вида
         /// {Имя владельца}
         /// </summary>
-        /// <param name="myCert">X.509 сертификат издателя</param>
+        /// <certificates name="myCert">X.509 сертификат издателя</certificates>
         /// <returns>Строку с данными по сертификату</returns>
         private static string CertToShotString(X509Certificate2 myCert)
         {
@@ -368,8 +368,8 @@ namespace GarvoLin
         /// <summary>
         /// Получает значение поля из имени субъекта сертификата
         /// </summary>
-        /// <param name="allText">Имя субъекта сертификата</param>
-        /// <param name="paramName">ключевое слово с именем</param>
+        /// <certificates name="allText">Имя субъекта сертификата</certificates>
+        /// <certificates name="paramName">ключевое слово с именем</certificates>
         /// <returns>Строку с данными по сертификату</returns>
         internal static string Get_Value(string allText, string paramName)
         {
@@ -396,7 +396,7 @@ namespace GarvoLin
         /// <summary>
         /// Получает отпечаток корневого сертификата
         /// </summary>
-        /// <param name="certificate">Сертификат</param>
+        /// <certificates name="certificate">Сертификат</certificates>
         /// <returns>Отпечаток корневого сертификата цепочки</returns>
         private static string Get_Thumbprint(X509Certificate2 certificate)
         {

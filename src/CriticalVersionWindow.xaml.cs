@@ -12,7 +12,7 @@ namespace GarvoLin
     /// </summary>
     public partial class CriticalVersionWindow : Window
     {
-        private bool flag = true;
+        private bool exitOnClose = true;
         private string NewVersion, OldVersion;
         public CriticalVersionWindow(string New, string Old)
         {
@@ -55,20 +55,20 @@ namespace GarvoLin
             catch
             {
                 MessageBox.Show("Сервер обновлений временно недоступен");
-                flag = false;
+                exitOnClose = false;
                 this.Close();
             }
         }
 
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
-            if (flag)
+            if (exitOnClose)
             {
                 Environment.Exit(0);
             }
             else
             {
-                flag = true;
+                exitOnClose = true;
             }
         }
     }

@@ -109,9 +109,9 @@ namespace GarvoLin
                     }
                 }
             }
-            catch (Exception exception888)
+            catch (Exception e)
             {
-                MessageBox.Show("Ошибка при дешифровании документа" + exception888.ToString());
+                MessageBox.Show("Ошибка при дешифровании документа" + e.ToString());
                 return;
             }
             pathToXML = tempDecrFile;

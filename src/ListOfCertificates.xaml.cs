@@ -40,12 +40,12 @@ namespace GarvoLin
                 {
                     // A separator row goes before each non-empty group so the groups can be told
                     // apart.
-                    ListBoxItem listBoxItem2 = new ListBoxItem()
+                    ListBoxItem separator = new ListBoxItem()
                     {
                         Content = "-------------------------------------------------------------------",
                         Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#000000"))
                     };
-                    List_Certificates.Items.Add(listBoxItem2);
+                    List_Certificates.Items.Add(separator);
 
                     foreach (MyCert cert in CertificatesYellow)
                         {
@@ -64,12 +64,12 @@ namespace GarvoLin
                 //и в конце - с критическими ошибками
                 if (CertificatesRed.Count > 0)
                 {
-                    ListBoxItem listBoxItem2 = new ListBoxItem()
+                    ListBoxItem separator = new ListBoxItem()
                     {
                         Content = "-------------------------------------------------------------------",
                         Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#000000"))
                     };
-                    List_Certificates.Items.Add(listBoxItem2);
+                    List_Certificates.Items.Add(separator);
 
                     
                     foreach (MyCert cert in CertificatesRed)

@@ -323,12 +323,12 @@ namespace GarvoLin
                 if (listBoxSig.SelectedItem is MyCertificate)
                 {
                     var signature = listBoxSig.SelectedItem as MyCertificate;
-                    rawData = signature.Certificate1.GetRawCertData();
+                    rawData = signature.Certificate.GetRawCertData();
                 }
                 if (listBoxSig.SelectedItem is MyCertificate.MyShtamp)
                 {
                     var stamp = listBoxSig.SelectedItem as MyCertificate.MyShtamp;
-                    rawData = stamp.Certificate1.GetRawCertData();
+                    rawData = stamp.Certificate.GetRawCertData();
                 }
                 if (rawData != null)
                 {
@@ -525,18 +525,17 @@ namespace GarvoLin
         {
 
             //строки желтых и красных сертификатов хранят сертификат в Tag, разделители - ничего
-            var Certifi = List_Certificates.SelectedItem as MyCert ?? (List_Certificates.SelectedItem as ListBoxItem)?.Tag as MyCert;
-            if (Certifi != null)
+            var certificate = List_Certificates.SelectedItem as MyCert ?? (List_Certificates.SelectedItem as ListBoxItem)?.Tag as MyCert;
+            if (certificate != null)
             {
-                SignCadesBes(Certifi);
+                SignCadesBes(certificate);
             }
             else MessageBox.Show("Выберите сертификат для подписи");
         }
 
         public void SignCadesBes(string thumbprint) //подписывание cades bes
         {
-            var Certific = new MyCert("Default", thumbprint);
-            SignCadesBes(Certific);
+            SignCadesBes(new MyCert("Default", thumbprint));
         }
 
         public void SignCadesBes(MyCert Cert) //подписывание cades bes
@@ -624,22 +623,22 @@ namespace GarvoLin
             return true;
         }
 
-        private void AddInfoSignature(MyCertificate info1)
+        private void AddInfoSignature(MyCertificate info)
         {
-            if (!info1.flag)
+            if (!info.isValid)
             {
                 listBoxSig.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#772121"));
             }
-            else if (info1.iz_zona == false)
+            else if (info.iz_zona == false)
             {
                 listBoxSig.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#D48B00"));
             }
-            else if (info1.flag == true && info1.iz_zona)
+            else if (info.isValid == true && info.iz_zona)
             {
                 listBoxSig.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#008000"));
             }
-            listBoxSig.Items.Add(info1);
-            if(info1.ShtamTime!=null)listBoxSig.Items.Add(info1.ShtamTime);
+            listBoxSig.Items.Add(info);
+            if(info.ShtamTime!=null)listBoxSig.Items.Add(info.ShtamTime);
             listBoxSig.Items.Add("-----------------------------------");
         }
 
@@ -803,10 +802,10 @@ namespace GarvoLin
             MyCert cert = GetInfo(RecordingENC(path, pathNew));
             if (cert != null)
             {
-                Decryptor Der = new Decryptor(cert.CertForCrypt, pathNew, Path.GetFileName(path)); //Декодер, т.к. "шапка" зашифрованного документа оказалась зашифрованной
+                Decryptor decryptor = new Decryptor(cert.CertForCrypt, pathNew, Path.GetFileName(path)); //Декодер, т.к. "шапка" зашифрованного документа оказалась зашифрованной
 
-                Der.Decrypt();
-                MyStatic.setPath(Der.GetPath());
+                decryptor.Decrypt();
+                MyStatic.setPath(decryptor.GetPath());
 
                 if (MyStatic.getPath().Equals(""))
                     ;
@@ -1038,11 +1037,11 @@ namespace GarvoLin
             //берем временную папку
             string path = Path.GetTempPath();
 
-            string PuthToTempFile = Path.GetRandomFileName();
+            string tempDirectoryName = Path.GetRandomFileName();
 
             DirectoryInfo directory = new DirectoryInfo(path);
-            DirectoryInfo subDirectory = directory.CreateSubdirectory(PuthToTempFile);
-            string puthToFile = Path.Combine(Path.GetTempPath() + "\\" + PuthToTempFile, app.Download);
+            DirectoryInfo subDirectory = directory.CreateSubdirectory(tempDirectoryName);
+            string puthToFile = Path.Combine(Path.GetTempPath() + "\\" + tempDirectoryName, app.Download);
             string baseDir = subDirectory.FullName.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
             puthToFile = Path.GetFullPath(puthToFile);
             if (!puthToFile.StartsWith(baseDir, StringComparison.OrdinalIgnoreCase))
@@ -1288,14 +1287,14 @@ namespace GarvoLin
             try
             {
                 string check = GET("http://updates.example/UpdateGarvoLin/criticalornot.txt");
-                string ss = GET("http://updates.example/UpdateGarvoLin/version.txt");
-                Version currentVersion = new Version(ss);
+                string lastVersion = GET("http://updates.example/UpdateGarvoLin/version.txt");
+                Version currentVersion = new Version(lastVersion);
                 Version now = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;
                 if (currentVersion > now)
                 {
-                    if (check.Equals("false") & search) new NewVersionWindow(ss, currentVersion.ToString()) { Owner = this }.ShowDialog();
+                    if (check.Equals("false") & search) new NewVersionWindow(lastVersion, currentVersion.ToString()) { Owner = this }.ShowDialog();
                     else
-                        if (check.Equals("true") & search) new CriticalVersionWindow(ss, currentVersion.ToString()) { Owner = this }.ShowDialog();
+                        if (check.Equals("true") & search) new CriticalVersionWindow(lastVersion, currentVersion.ToString()) { Owner = this }.ShowDialog();
                     else ChangeNewImage();
 
                 }

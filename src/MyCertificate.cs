@@ -11,7 +11,7 @@ namespace GarvoLin
         /// <summary>
         /// Сертификат подписанта
         /// </summary>
-        public X509Certificate2 Certificate1;
+        public X509Certificate2 Certificate;
         /// <summary>
         /// Время подписания
         /// </summary>
@@ -20,7 +20,7 @@ namespace GarvoLin
         /// <summary>
         /// Подпись верна
         /// </summary>
-        public bool flag;
+        public bool isValid;
         public string error;
         /// <summary>
         /// Сертификат входит в единую зону доверия
@@ -34,8 +34,8 @@ namespace GarvoLin
 
         public override string ToString()
         {
-            string text = "Подписал: " + Certificate1?.GetNameInfo(X509NameType.SimpleName, false) + " (" + date.ToString("dd.MM.yyyy HH:mm:ss") + ")";
-            if (!flag)
+            string text = "Подписал: " + Certificate?.GetNameInfo(X509NameType.SimpleName, false) + " (" + date.ToString("dd.MM.yyyy HH:mm:ss") + ")";
+            if (!isValid)
                 return text + "\n" + error;
             if (!iz_zona)
                 return text + "\n" + waring;
@@ -51,13 +51,13 @@ namespace GarvoLin
             /// <summary>
             /// Сертификат службы штампов времени
             /// </summary>
-            public X509Certificate2 Certificate1;
+            public X509Certificate2 Certificate;
             public string Nonce;
             public string SerialNumber;
 
             public override string ToString()
             {
-                return "            Штамп времени: " + date.ToString("dd.MM.yyyy HH:mm:ss") + ", выдан: " + Certificate1?.GetNameInfo(X509NameType.SimpleName, false);
+                return "            Штамп времени: " + date.ToString("dd.MM.yyyy HH:mm:ss") + ", выдан: " + Certificate?.GetNameInfo(X509NameType.SimpleName, false);
             }
         }
     }

@@ -58,10 +58,10 @@ namespace GarvoLin
                 //Создаем имя загружаемого файла
                 string ProcessName = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "v." + NewVersion.ToString() + "(" + DateTime.Now.Day + "." + DateTime.Now.Month + "." + DateTime.Now.Year + ")" + "AP.exe");
 
-                string patch2 = System.IO.Path.GetTempPath();
-                string[] File2 = Directory.GetFiles(patch2, "*AP.exe");
+                string tempPath = System.IO.Path.GetTempPath();
+                string[] fileList = Directory.GetFiles(tempPath, "*AP.exe");
 
-                foreach (string t in File2)
+                foreach (string t in fileList)
                 {
                     File.Delete(t);
                 }

@@ -239,7 +239,7 @@ namespace GarvoLin
             {
                 int index = temp.IndexOf("href=\"", StringComparison.Ordinal);
                 WriteConteiner(wxml, temp.Substring(0, index));
-                WriteConteiner2(wxml, "href=\"");
+                WriteConteinerOnly(wxml, "href=\"");
                 WriteMod(wxml);
                 temp = temp.Substring(index + "href=\"".Length);
                 temp = ParsHrefbefoData(rxml, wxml, temp);
@@ -255,7 +255,7 @@ namespace GarvoLin
                     throw new Exception("Ошибка при попытке найти закрывающую \" для атрибута href");
                 index = temp.IndexOf("\"", StringComparison.Ordinal) + "\"".Length;
                 WriteApps(wxml, temp.Substring(0, index - "\"".Length));
-                WriteConteiner2(wxml, "\"");
+                WriteConteinerOnly(wxml, "\"");
                 return temp.Substring(index);
             }
             catch (Exception e)
@@ -273,19 +273,19 @@ namespace GarvoLin
                 while (!temp.Contains("base64,") && !temp.Contains("\"") && temp.Length >= 20 && !rxml.End)
                 {
                     int maxLen = temp.Length >= 20 ? 20 : temp.Length;
-                    WriteConteiner2(wxml, temp.Substring(0, temp.Length - maxLen));
+                    WriteConteinerOnly(wxml, temp.Substring(0, temp.Length - maxLen));
                     temp = rxml.Read(temp.Substring(temp.Length - maxLen));
                 }
                 if (temp.Contains("\"") && (!temp.Contains("base64,") || temp.IndexOf("\"", StringComparison.Ordinal) < temp.IndexOf("base64,", StringComparison.Ordinal)))
                 {
                     int index = temp.IndexOf("\"", StringComparison.Ordinal);
-                    WriteConteiner2(wxml, temp.Substring(0, index));
+                    WriteConteinerOnly(wxml, temp.Substring(0, index));
                     return temp.Substring(index);
                 }
                 if (!(temp.Contains("base64,")))
                     throw new Exception("Ошибка при попытке найти закрывающую base64, для атрибута href");
                 int index2 = temp.IndexOf("base64,", StringComparison.Ordinal) + "base64,".Length;
-                WriteConteiner2(wxml, temp.Substring(0, index2));
+                WriteConteinerOnly(wxml, temp.Substring(0, index2));
                 return temp.Substring(index2);
             }
             catch (Exception e)
@@ -300,21 +300,21 @@ namespace GarvoLin
             {
                 int index = temp.IndexOf("download=\"", StringComparison.Ordinal);
                 WriteConteiner(wxml, temp.Substring(0, index));
-                WriteConteiner2(wxml, "download=\"");
+                WriteConteinerOnly(wxml, "download=\"");
                 temp = temp.Substring(index + "download=\"".Length);
                 if (temp.Length <= 20)
                     temp = rxml.Read(temp);
                 while (!temp.Contains("\"") && temp.Length >= 20 && !rxml.End)
                 {
                     int maxLen = temp.Length >= 20 ? 20 : temp.Length;
-                    WriteConteiner2(wxml, temp.Substring(0, temp.Length - maxLen));
+                    WriteConteinerOnly(wxml, temp.Substring(0, temp.Length - maxLen));
                     WriteAppsDownload(temp.Substring(0, temp.Length - maxLen));
                     temp = rxml.Read(temp.Substring(temp.Length - maxLen));
                 }
                 if (!(temp.Contains("\"")))
                     throw new Exception("Ошибка при попытке найти закрывающую \" для атрибута download");
                 index = temp.IndexOf("\"", StringComparison.Ordinal) + "\"".Length;
-                WriteConteiner2(wxml, temp.Substring(0, index));
+                WriteConteinerOnly(wxml, temp.Substring(0, index));
                 WriteAppsDownload(temp.Substring(0, index - "\"".Length));
                 return temp.Substring(index);
             }
@@ -442,7 +442,7 @@ namespace GarvoLin
             }
         }
 
-        void WriteConteiner2(WriterXml wxml, string temp = "")
+        void WriteConteinerOnly(WriterXml wxml, string temp = "")
         {
             try
             {

@@ -63,18 +63,18 @@ namespace GarvoLin.Tests
                 xml = Cripto.FileSignCadesBesX(xml, cert);
 
                 MyCertificate signature = Assert.Single(Cripto.FileVerifySignatureX(xml));
-                Assert.Equal(cert.Thumbprint, signature.Certificate1.Thumbprint);
-                Assert.True(signature.flag, signature.error);
+                Assert.Equal(cert.Thumbprint, signature.Certificate.Thumbprint);
+                Assert.True(signature.isValid, signature.error);
 
                 xml.GetElementsByTagName("text")[0].InnerText = "Прикаж";
                 signature = Assert.Single(Cripto.FileVerifySignatureX(xml));
-                Assert.False(signature.flag);
+                Assert.False(signature.isValid);
                 Assert.Contains("подписанные данные или подпись изменены", signature.error);
 
                 // подпись без времени подписания остается в списке
                 XmlNode time = xml.GetElementsByTagName("SigningTime", "http://uri.etsi.org/01903/v1.3.2#")[0];
                 time.ParentNode.RemoveChild(time);
-                Assert.False(Assert.Single(Cripto.FileVerifySignatureX(xml)).flag);
+                Assert.False(Assert.Single(Cripto.FileVerifySignatureX(xml)).isValid);
             });
         }
 
@@ -88,12 +88,12 @@ namespace GarvoLin.Tests
 
                 List<MyCertificate> signatures = Cripto.FileVerifySignature(signed);
                 Assert.Equal(2, signatures.Count);
-                Assert.All(signatures, s => Assert.True(s.flag, s.error));
+                Assert.All(signatures, s => Assert.True(s.isValid, s.error));
 
                 string changed = new StreamReader(signed).ReadToEnd().Replace("Приказ", "Прикаж");
                 signatures = Cripto.FileVerifySignature(new MemoryStream(Encoding.UTF8.GetBytes(changed)));
                 Assert.Equal(2, signatures.Count);
-                Assert.All(signatures, s => Assert.False(s.flag));
+                Assert.All(signatures, s => Assert.False(s.isValid));
             });
         }
     }
