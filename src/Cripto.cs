@@ -126,7 +126,7 @@ namespace GarvoLin
         public static Stream FileSignCadesBes(Stream xmlDocument, MyCert seleCert, bool isFirst = true, bool isParallelSignature = false)
         {
             X509Certificate2 certificate = GetCertificate(seleCert);
-            Stream Result = new System.IO.MemoryStream();
+            Stream Result;
             SignatureFormat format = SignatureFormat.CAdES_BES;
             string adress = null;
             if (Properties.Settings.Default.IsUseTSP)
@@ -183,9 +183,8 @@ namespace GarvoLin
 
             try
             {
-                XmlDocument result = APB.CryptoLib.Xades.XadesSign.SignXml(xmlDocument, certificate, signFormat,
+                return APB.CryptoLib.Xades.XadesSign.SignXml(xmlDocument, certificate, signFormat,
                     signMethod, signType, tspAdress, "electronic-document", null, null);
-                return result;
 
             }
             catch (Exception e)

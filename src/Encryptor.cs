@@ -79,7 +79,6 @@ namespace GarvoLin
                         LenIV = BitConverter.GetBytes(lIV);
 
                         //Пишем зашифрованный файл
-                        int rInFullFilename = inFile.LastIndexOf("\\") + 1; //r - relative				
 
                         // The temp path is fixed per settings value, so each run overwrites the
                         // previous temp file; the field itself is replaced by the full path.
@@ -106,12 +105,10 @@ namespace GarvoLin
                             using (CryptoStream outStreamEncrypted = new CryptoStream(outFs, encryptor, CryptoStreamMode.Write))
                             {
                                 int count = 0;
-                                int offset = 0;
 
                                 //устанавливаем процессу буфер байт
                                 int blockSizeBytes = aes.BlockSize / 8;
                                 byte[] data = new byte[blockSizeBytes];
-                                int bytesRead = 0;
 
                                 using (FileStream inFs = new FileStream(inFile, FileMode.Open))
                                 {
@@ -121,9 +118,7 @@ namespace GarvoLin
                                         // the loop after a zero-length Write.
                                         count = inFs.Read(data, 0, blockSizeBytes);
 
-                                        offset += count;
                                         outStreamEncrypted.Write(data, 0, count);
-                                        bytesRead += blockSizeBytes;
                                     }
                                     while (count > 0);
                                     inFs.Close();
@@ -199,7 +194,6 @@ namespace GarvoLin
                 {
                     // буфер копирования 2 мб.
                     int bufferSize = 2 * 1024 * 1024;
-                    long sizeSourceFile = 0;
                     int readingBytes;
                     byte[] buffer = new byte[bufferSize];
                     do
@@ -208,7 +202,6 @@ namespace GarvoLin
                         readingBytes = fileStreamIncoming.Read(buffer, 0, bufferSize);
                         //отдаем из внутреннего буфера во внешний поток
                         fileStreamInZip.Write(buffer, 0, readingBytes);
-                        sizeSourceFile += readingBytes;
                     } while (readingBytes == bufferSize);
                 }
 

@@ -394,7 +394,6 @@ namespace GarvoLin
 
         public void AssociationButton_click(object sender, MouseButtonEventArgs e)
         {
-            FileAssociationInfo fai = new FileAssociationInfo(".xml");
             new question { Owner = this }.ShowDialog();
         }
 
@@ -476,7 +475,7 @@ namespace GarvoLin
                     ListBoxItem LstItemYellow = new ListBoxItem
                     {
                         Content = "--------------------------------------------------------------------------------------------------------------------------------------------------------------------------------------",
-                        Foreground = (Brush)new SolidColorBrush((Color)ColorConverter.ConvertFromString("#000000"))
+                        Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#000000"))
                     };
                     List_Certificates.Items.Add(LstItemYellow);
 
@@ -486,7 +485,7 @@ namespace GarvoLin
                         {
                             Tag = YellowCertificate,
                             Content = YellowCertificate + "\n            Cертификат не входит в единую зону доверия ПМР",
-                            Foreground = (Brush)new SolidColorBrush((Color)ColorConverter.ConvertFromString("#D48B00"))
+                            Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#D48B00"))
                         };
                         List_Certificates.Items.Add(LstItemPanel);
                     }
@@ -498,7 +497,7 @@ namespace GarvoLin
                     ListBoxItem LstItemRed = new ListBoxItem
                     {
                         Content = "--------------------------------------------------------------------------------------------------------------------------------------------------------------------------------------",
-                        Foreground = (Brush)new SolidColorBrush((Color)ColorConverter.ConvertFromString("#000000"))
+                        Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#000000"))
                     };
                     List_Certificates.Items.Add(LstItemRed);
                     foreach (var RedCertificate in HelpingList_red)
@@ -507,7 +506,7 @@ namespace GarvoLin
                         {
                             Tag = RedCertificate,
                             Content = RedCertificate + "\n            Возникла ошибка при проверке цепочки сретификатов сертификата на имя " + RedCertificate.ShortName,
-                            Foreground = (Brush)new SolidColorBrush((Color)ColorConverter.ConvertFromString("#772121"))
+                            Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#772121"))
                         };
                         List_Certificates.Items.Add(LstItemPanel);
                     }
@@ -858,8 +857,7 @@ namespace GarvoLin
             {
                 string FirstLine = streader.ReadLine(); //Построчное чтение файла.
 
-                Encoding enc = Encoding.UTF8;
-                byte[] fBytes = enc.GetBytes(FirstLine);
+                byte[] fBytes = Encoding.UTF8.GetBytes(FirstLine);
                 filestr.Seek(fBytes.Length + 1, SeekOrigin.Begin);
 
 
@@ -974,7 +972,7 @@ namespace GarvoLin
                 MessageBox.Show("Не удалось отобразить документ");
             }
             //вроде ждет пока загрузится
-            EventArgs resultofloading =await WaitForLoadingComplete(CancellationToken.None);
+            await WaitForLoadingComplete(CancellationToken.None);
             //запрет контекстного меню
             try
             {
@@ -1323,7 +1321,6 @@ namespace GarvoLin
         //берем для шифрования сертифкаты
         private void FillCertListForCrypt()
         {
-            X509Certificate2 selectedCert = null;
             X509Store store = new X509Store(StoreLocation.CurrentUser);
             try
             {              
@@ -1404,7 +1401,7 @@ namespace GarvoLin
             try
             {
 
-                string selectstr = ((object)WebBrouser.ExecuteJavascriptWithResult(@"getSelection()")).ToString();
+                string selectstr = WebBrouser.ExecuteJavascriptWithResult(@"getSelection()").ToString();
                 Clipboard.SetText(selectstr);
 
             }

@@ -56,7 +56,7 @@ namespace GarvoLin
             try
             {
                 //Создаем имя загружаемого файла
-                string ProcessName = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "v." + NewVersion.ToString() + "(" + DateTime.Now.Day + "." + DateTime.Now.Month + "." + DateTime.Now.Year + ")" + "AP.exe");
+                string ProcessName = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "v." + NewVersion + "(" + DateTime.Now.Day + "." + DateTime.Now.Month + "." + DateTime.Now.Year + ")" + "AP.exe");
 
                 string tempPath = System.IO.Path.GetTempPath();
                 string[] fileList = Directory.GetFiles(tempPath, "*AP.exe");
