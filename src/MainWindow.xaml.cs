@@ -46,7 +46,6 @@ namespace GarvoLin
         private Edoc _thisXml;
         private string _openFileDialog1FileName;
         private string _pathToAvtoSave = null;
-        private string result = "";
         public MainWindow()
         {
             try
@@ -806,9 +805,7 @@ namespace GarvoLin
                 decryptor.Decrypt();
                 MyStatic.setPath(decryptor.GetPath());
 
-                if (MyStatic.getPath().Equals(""))
-                    ;
-                else
+                if (!MyStatic.getPath().Equals(""))
                     LoadXmlToForm(MyStatic.getPath());
             }
             File.Delete(pathNew);
@@ -1423,14 +1420,12 @@ namespace GarvoLin
                 {
                     if (!WebBrouser.IsLoading)
                     {
-                        result = "DONE";
                         tcs.TrySetResult(e);
                     }
                 });
             var registration = token.Register(
                 () =>
                 {
-                    result = "CANCELLED";
                     tcs.TrySetCanceled();
                 });
             WebBrouser.LoadingFrameComplete += handler;

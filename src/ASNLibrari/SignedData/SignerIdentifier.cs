@@ -35,13 +35,13 @@ namespace ASNLibrari.SignedData
             {
                 Issuer = new Name(node.GetChildNode(0));
             }
-            catch (Exception error) { Issuer = null; }
+            catch (Exception) { Issuer = null; }
 
             try
             {
                 SubjectKeyIdentifier = node.GetChildNode(1).GetDataStr(false);
             }
-            catch (Exception error) { SubjectKeyIdentifier = null; }
+            catch (Exception) { SubjectKeyIdentifier = null; }
 
 
 
