@@ -1092,7 +1092,7 @@ namespace GarvoLin
                     {
                         LoadFile(args[1]);
                     }
-                    if (Path.GetExtension(args[1]) == ".encgss")
+                    if (Path.GetExtension(args[1]) == Settings.Default.Encrypted)
                     {
                         LoadFile(args[1]);
                     }
