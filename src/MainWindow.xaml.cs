@@ -1308,9 +1308,9 @@ namespace GarvoLin
         {
 
             B_update.ToolTip = "Доступна новая версия программы!";
-            ImageBrush imgbr1 = new ImageBrush();
-            imgbr1.ImageSource = new BitmapImage(new Uri(AppDomain.CurrentDomain.BaseDirectory + "new_updates.png"));
-            B_update.Background = imgbr1;
+            ImageBrush imageBrush = new ImageBrush();
+            imageBrush.ImageSource = new BitmapImage(new Uri(AppDomain.CurrentDomain.BaseDirectory + "new_updates.png"));
+            B_update.Background = imageBrush;
             version.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#b30000"));
         }
         #endregion

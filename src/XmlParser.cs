@@ -151,31 +151,31 @@ namespace GarvoLin
                     temp = rxml.Read(temp);
                 while (!temp.Contains("</application>") && !rxml.End)
                 {
-                    bool flag = true;
+                    bool notFound = true;
                     if (temp.Contains("download=\"") && temp.Contains("href=\""))
                     {
                         temp = ParsAtributsApp(rxml, wxml, temp);
-                        flag = false;
+                        notFound = false;
                     }
                     else
                     {
                         if (temp.Contains("download=\""))
                         {
                             temp = ParsDowloadApp(rxml, wxml, temp);
-                            flag = false;
+                            notFound = false;
                         }
                         if (temp.Contains("href=\""))
                         {
                             temp = ParsHrefApp(rxml, wxml, temp);
-                            flag = false;
+                            notFound = false;
                         }
                         if (temp.Contains("<name>"))
                         {
                             temp = ParsNameApp(rxml, wxml, temp);
-                            flag = false;
+                            notFound = false;
                         }
                     }
-                    if (flag)
+                    if (notFound)
                     {
                         int maxLen = temp.Length >= 20 ? 20 : temp.Length;
                         WriteConteiner(wxml, temp.Substring(0, temp.Length - maxLen));
