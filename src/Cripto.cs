@@ -75,7 +75,7 @@ namespace GarvoLin
         /// <summary>
         /// Позволяет получить конкретный сертификат с выбранным отпечатком
         /// </summary>
-        /// <certificates name="seleCert">Сертификат</certificates>
+        /// <param name="seleCert">Сертификат</param>
         /// <returns> сертифекат</returns>
         private static X509Certificate2 GetCertificate(MyCert seleCert)
         {
@@ -119,9 +119,9 @@ namespace GarvoLin
         /// <summary>
         /// Вызывает функцию подписания XML документа и возвращает результат в виде xml - документа
         /// </summary>
-        /// <certificates name="xmlDocument">Файл xml - документа</certificates>
-        /// <certificates name="seleCert">Сертификат которым будет произваться подписание</certificates>
-        /// <certificates name="isFirst">Является ли подпись первои</certificates>
+        /// <param name="xmlDocument">Файл xml - документа</param>
+        /// <param name="seleCert">Сертификат которым будет произваться подписание</param>
+        /// <param name="isFirst">Является ли подпись первои</param>
         /// <returns>Подписанный документ</returns>
         public static Stream FileSignCadesBes(Stream xmlDocument, MyCert seleCert, bool isFirst = true, bool isParallelSignature = false)
         {
@@ -199,7 +199,7 @@ namespace GarvoLin
         /// <summary>
         /// Надстройка над библиотечной функцией проверки подленности электронного документа
         /// </summary>
-        /// <certificates name="xmlDocument"> xml - документ</certificates>
+        /// <param name="xmlDocument"> xml - документ</param>
         /// <returns>список подписей к документу</returns>
         public static List<MyCertificate> FileVerifySignature(Stream xmlDocument)
         {
@@ -320,7 +320,7 @@ namespace GarvoLin
         /// Преобразует данные о сертификате из сложной структуры в короткую отображаемую строку вида
         /// {Имя владельца};{Имя организации} (Сертификат действет до {Дата истечения})
         /// </summary>
-        /// <certificates name="myCert">X.509 сертификат издателя</certificates>
+        /// <param name="myCert">X.509 сертификат издателя</param>
         /// <returns>Строку с данными по сертификату</returns>
         private static string CertToFullString(X509Certificate2 myCert)
         {
@@ -349,7 +349,7 @@ namespace GarvoLin
         /// Преобразует данные о сертификате из сложной структуры в короткую отображаемую строку вида
         /// {Имя владельца}
         /// </summary>
-        /// <certificates name="myCert">X.509 сертификат издателя</certificates>
+        /// <param name="myCert">X.509 сертификат издателя</param>
         /// <returns>Строку с данными по сертификату</returns>
         private static string CertToShotString(X509Certificate2 myCert)
         {
@@ -367,8 +367,8 @@ namespace GarvoLin
         /// <summary>
         /// Получает значение поля из имени субъекта сертификата
         /// </summary>
-        /// <certificates name="allText">Имя субъекта сертификата</certificates>
-        /// <certificates name="paramName">ключевое слово с именем</certificates>
+        /// <param name="allText">Имя субъекта сертификата</param>
+        /// <param name="paramName">ключевое слово с именем</param>
         /// <returns>Строку с данными по сертификату</returns>
         internal static string Get_Value(string allText, string paramName)
         {
@@ -395,7 +395,7 @@ namespace GarvoLin
         /// <summary>
         /// Получает отпечаток корневого сертификата
         /// </summary>
-        /// <certificates name="certificate">Сертификат</certificates>
+        /// <param name="certificate">Сертификат</param>
         /// <returns>Отпечаток корневого сертификата цепочки</returns>
         private static string Get_Thumbprint(X509Certificate2 certificate)
         {
